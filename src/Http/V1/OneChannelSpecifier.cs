@@ -1,0 +1,22 @@
+using System.ComponentModel.DataAnnotations;
+using System.CodeDom.Compiler;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Skyline = NationalInstruments.Skyline.MessageLibrary;
+#pragma warning disable 0109
+namespace NationalInstruments.Skyline.TDMReader.Http.V1
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("niwsamqp-openapi-generator", "2.1.4")]
+    public partial class OneChannelSpecifier
+    {
+
+        [Newtonsoft.Json.JsonProperty("fileId", Required = Newtonsoft.Json.Required.Always)]
+        public string FileId { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("groupName")]
+        public string GroupName { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("channelName")]
+        public string ChannelName { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+using System.CodeDom.Compiler;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Skyline = NationalInstruments.Skyline.MessageLibrary;
+#pragma warning disable 0109
+namespace NationalInstruments.Skyline.TDMReader.Http.V1
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("niwsamqp-openapi-generator", "2.1.4")]
+    public partial class QueryDataSpecifier
+    {
+
+        [Newtonsoft.Json.JsonProperty("channelSpecifications", Required = Newtonsoft.Json.Required.Always)]
+        public ChannelSpecifications ChannelSpecifications { get; set; }
+    }
+}

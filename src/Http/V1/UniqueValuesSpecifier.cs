@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.CodeDom.Compiler;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Skyline = NationalInstruments.Skyline.MessageLibrary;
+#pragma warning disable 0109
+namespace NationalInstruments.Skyline.TDMReader.Http.V1
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("niwsamqp-openapi-generator", "2.1.4")]
+    public partial class UniqueValuesSpecifier
+    {
+
+        [Newtonsoft.Json.JsonProperty("channelSpecifications")]
+        public List<OneChannelSpecifier> ChannelSpecifications { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("maxNumberOfUniqueValues")]
+        public int? MaxNumberOfUniqueValues { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+using System.CodeDom.Compiler;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Skyline = NationalInstruments.Skyline.MessageLibrary;
+#pragma warning disable 0109
+namespace NationalInstruments.Skyline.TDMReader.Http.V1
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("niwsamqp-openapi-generator", "2.1.4")]
+    public partial class V1OperationsOperations
+    {
+
+        [Newtonsoft.Json.JsonProperty("readData")]
+        public NationalInstruments.Skyline.SkylineUtilities.Http.Operation ReadData { get; set; }
+    }
+}
