@@ -59,7 +59,11 @@ namespace NationalInstruments.Skyline.TDMReader
 
                         // Removing before Dispose keeps GetOrCreateItem from handing out an item
                         // that is already being disposed.
-                        _dictionary.Remove(this._contained.Key);  // must remove before try to dispose
+                        // A unique item was never stored, so it must not remove the shared one.
+                        if (_dictionary.TryGetValue(this._contained.Key, out var stored) && stored == this)
+                        {
+                            _dictionary.Remove(this._contained.Key);  // must remove before try to dispose
+                        }
                     }
                     
                     // Dispose runs outside the lock so a slow dispose does not block other
@@ -78,10 +82,11 @@ namespace NationalInstruments.Skyline.TDMReader
         /// Returns the item of the specified key from the dictionary or creates it with the specified function and returns it.
         /// </summary>
         /// <param name="key">A unique identifier for this instance.</param>
+        /// <param name="openUniqueItem"><see langword="true"/> to create an item that is not shared with, nor stored for, any other caller.</param>
         /// <param name="constructor">A function to construct the item to be placed in the dictionary. Only used if the item is not currently in the dictionary.</param>
         /// <returns>The component initialized from the key like the locator string from the management service, or a new one created using the specified function.</returns>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1000:DoNotDeclareStaticMembersOnGenericTypes", Justification = "This type is a static, generic. It makes sense to have a static generic public function.")]
-        public static IRefCountedDisposable<TContained> GetOrCreateItem(string key, Func<TContained> constructor)
+        public static IRefCountedDisposable<TContained> GetOrCreateItem(string key, bool openUniqueItem, Func<TContained> constructor)
         {
             IRefCountedDisposable<TContained> retval = null;
 
@@ -89,7 +94,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 lock (LockObject)
                 {
-                    if (_dictionary.TryGetValue(key, out retval))
+                    if (!openUniqueItem && _dictionary.TryGetValue(key, out retval))
                     {
                         retval.AddRef();
                         return retval;
@@ -101,7 +106,10 @@ namespace NationalInstruments.Skyline.TDMReader
 
                     // A new entry is returned with a count of 1, which the caller owns and must
                     // Release.
-                    _dictionary[key] = retval;
+                    if (!openUniqueItem)
+                    {
+                        _dictionary[key] = retval;
+                    }
 
                     return retval;
                 }
