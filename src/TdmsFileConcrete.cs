@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using NationalInstruments.Skyline.TDMReader.TdmInterface;
+using NationalInstruments.Skyline.TDMReader.USI;
 using NationalInstruments.Tdms;
 using ITdmChannel = NationalInstruments.Skyline.TDMReader.TdmInterface.ITdmChannel;
 using ITdmChannelCollection = NationalInstruments.Skyline.TDMReader.TdmInterface.ITdmChannelCollection;
@@ -13,14 +14,9 @@ using ITdmObjectWithProperties = NationalInstruments.Skyline.TDMReader.TdmInterf
 using ITdmPropertyCollection = NationalInstruments.Skyline.TDMReader.TdmInterface.ITdmPropertyCollection;
 using ITdmProperty = NationalInstruments.Skyline.TDMReader.TdmInterface.ITdmProperty;
 using ITdmsContainerObject = NationalInstruments.Tdms.ITdmsContainerObject;
-using TdmChannel = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmChannel;
-using TdmChannelCollection = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmChannelCollection;
-using TdmChannelGroup = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmChannelGroup;
-using TdmChannelGroupCollection = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmChannelGroupCollection;
 using TdmDataModel = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmDataModel;
 using TdmObjectWithProperties = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmObjectWithProperties;
 using TdmProperty = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmProperty;
-using TdmPropertyCollection = NationalInstruments.Skyline.TDMReader.TdmInterface.TdmPropertyCollection;
 
 namespace NationalInstruments.Skyline.TDMReader
 {
@@ -28,7 +24,7 @@ namespace NationalInstruments.Skyline.TDMReader
     /// Owns the wrapped TdmsFile and disposes it. Groups, channels and properties handed out wrap
     /// live objects of that file, so use them only before this instance is disposed.
     /// </summary>
-    public class TdmsFileConcrete : TdmDataModel, IDisposable
+    public class TdmsFileConcrete : TdmDataModel, ITdmDataModel, IDisposable
     {
         private TdmsFile _file;
         private bool _disposed;
@@ -49,8 +45,9 @@ namespace NationalInstruments.Skyline.TDMReader
         public ITdmChannelGroup GetChannelGroup(string name)
         {
             // Builds a new wrapper on every call, so two calls with the same name return distinct
-            // objects. Equality between them is by reference only.
-            return new ChannelGroup(_file.GetChannelGroup(name));
+            // objects. Equality between them is by reference only. An unknown name gives null.
+            var group = _file.GetChannelGroup(name);
+            return group == null ? null : new ChannelGroup(group);
         }
 
         [SuppressMessage("Design", "CA1024:Use properties where appropriate", Justification = "Legacy API")]
@@ -82,6 +79,22 @@ namespace NationalInstruments.Skyline.TDMReader
             }
 
             _disposed = true;
+        }
+
+        /// <summary>
+        /// A TDMS timestamp counts UTC seconds since 1904; the processing code, like USI, counts
+        /// local wall-clock seconds, so the offset of that instant is added. Other values pass.
+        /// </summary>
+        private static object ToUsiTime(object value)
+        {
+            if (!(value is PrecisionDateTime time))
+            {
+                return value;
+            }
+
+            var utc = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(time.LabViewSeconds);
+            var offset = (long)TimeZoneInfo.Local.GetUtcOffset(utc).TotalSeconds;
+            return new tUsiTime { sec = time.LabViewSeconds + offset, fraction = time.LabViewFraction };
         }
 
         private class PropertyCollection : ITdmPropertyCollection
@@ -122,7 +135,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 // Each enumeration calls GetValue on every property. Name lookups, Contains and
                 // GetNames pay this cost in full.
-                return o.Select(x => (ITdmProperty) new TdmProperty(x.Name, x.GetValue(), x.TdmsDataType)).GetEnumerator();
+                return o.Select(x => (ITdmProperty) new TdmProperty(x.Name, ToUsiTime(x.GetValue()), x.TdmsDataType)).GetEnumerator();
             }
 
             public string[] GetNames()
@@ -154,7 +167,7 @@ namespace NationalInstruments.Skyline.TDMReader
             /// </summary>
             public ITdmObjectWithProperties Parent => null;
 
-            public object Value => prop.GetValue();
+            public object Value => ToUsiTime(prop.GetValue());
 
             public object GetValue()
             {
@@ -206,9 +219,9 @@ namespace NationalInstruments.Skyline.TDMReader
 
             public ITdmChannel GetChannel(string name)
             {
-                // This wraps whatever GetChannel returns. Unlike the name indexers, there is no
-                // null result for an unknown name here.
-                return new Channel(_tdmsChannelGroup.GetChannel(name));
+                // An unknown name gives null, as with the name indexers.
+                var channel = _tdmsChannelGroup.GetChannel(name);
+                return channel == null ? null : new Channel(channel);
             }
 
             public ITdmChannelCollection GetChannels()
@@ -281,17 +294,16 @@ namespace NationalInstruments.Skyline.TDMReader
 
             public Array GetData()
             {
-                // The array returned by the library must actually be an object[]. An array of a
-                // value type such as double[] makes this cast throw InvalidCastException, so the
-                // typed GetData<TData> overloads avoid it.
-                return (object[]) _channel.GetData();
+                // The library returns boxed values in an object[]; timestamps are handed on as
+                // tUsiTime, as USI gives them.
+                return Array.ConvertAll((object[]) _channel.GetData(), ToUsiTime);
             }
 
             public Array GetData(int index, int count)
             {
                 // Same rule as the parameterless overload. index and count are passed through
                 // unchanged to the library.
-                return (object[]) _channel.GetData(index, count);
+                return Array.ConvertAll((object[]) _channel.GetData(index, count), ToUsiTime);
             }
         }
     }

@@ -160,7 +160,7 @@ namespace NationalInstruments.Skyline.TDMReader
                 // odsType
                 _dataType = MapOdsTypeToTdms((DataTypeEnum)Convert.ToInt32((channel["datatype"].Item1)));
                 // special case for timestamp because ods doesn't have a "time" type
-                if (_dataType == TdmsDataType.Double)
+                if (_dataType == TdmsDataType.DoubleFloat)
                 {
                     Tuple<object, DataTypeEnum> displayTypeTuple;
                     if (channel.TryGetValue("displaytype", out displayTypeTuple))

@@ -283,7 +283,7 @@ namespace NationalInstruments.Skyline.TDMReader
                                 // Times are converted with a Local kind on write.
                                 times[t] = PrecisionDateTime.FromLabViewTime(time.sec, time.fraction, DateTimeKind.Local);
                             }
-                            doubleType((TdmsDataType)TdmsDataTypeInternal.TimeStamp);
+                            doubleType(TdmsDataType.TimeStamp);
                             newChannel.AppendData(times);
                             foundData = true;
                         }
@@ -300,7 +300,7 @@ namespace NationalInstruments.Skyline.TDMReader
                             var innerData = x.Data?.StringData;
                             if (innerData?.Any() == true)
                             {
-                                if (string.Equals(x.Data.DataType, ((TdmsDataType)TdmsDataTypeInternal.TimeStamp).ToString(), StringComparison.Ordinal))
+                                if (string.Equals(x.Data.DataType, (TdmsDataType.TimeStamp).ToString(), StringComparison.Ordinal))
                                 {
                                     PrecisionDateTime[] times = new PrecisionDateTime[innerData.Length];
                                     for (int t = 0; t < innerData.Length; t++)
@@ -308,7 +308,7 @@ namespace NationalInstruments.Skyline.TDMReader
                                         var time = IFileHelperFactory.FileHelperImpl.GetTime_(innerData[t]);
                                         times[t] = PrecisionDateTime.FromLabViewTime(time.sec, time.fraction, DateTimeKind.Local);
                                     }
-                                    doubleType((TdmsDataType)TdmsDataTypeInternal.TimeStamp);
+                                    doubleType(TdmsDataType.TimeStamp);
                                     newChannel.AppendData(times);
                                 }
                                 else
@@ -678,7 +678,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 switch (type)
                 {
-                    case TdmsDataType.SingleFloat:
+                    case TdmsDataType.Single:
                         IsFloat = true;
                         break;
                     case TdmsDataType.DoubleFloat:
@@ -687,7 +687,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     case TdmsDataType.String:
                         IsString = true;
                         break;
-                    case (TdmsDataType)TdmsDataTypeInternal.TimeStamp:
+                    case TdmsDataType.TimeStamp:
                         IsDateTime = true;
                         break;
                 }

@@ -245,7 +245,7 @@ namespace NationalInstruments.Skyline.TDMReader
                                     {
                                         DataType =
                                             TdmsDataTypeToString(Tdms.TdmsDataType
-                                                .DoubleFloatingPointnumber)
+                                                .DoubleFloat)
                                     };
 
                                     AddDecimationInfo(groupingOutput.X, yChannels.First().Length,
@@ -425,7 +425,7 @@ namespace NationalInstruments.Skyline.TDMReader
                 }
 
                 CreateSyntheticX(allChannels, groupingOutput, null, x,
-                    Tdms.TdmsDataType.DoubleFloatingPointnumber);
+                    Tdms.TdmsDataType.DoubleFloat);
             }
 
             private static void SubsetAllChannels(List<ChannelAndOutput> allChannels, int xMin,

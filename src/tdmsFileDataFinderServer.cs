@@ -123,14 +123,14 @@ namespace NationalInstruments.Skyline.TDMReader
                 case DataTypeEnum.DtLong:
                     return TdmsDataType.I32;
                 case DataTypeEnum.DtDouble:
-                    return TdmsDataType.Double;
+                    return TdmsDataType.DoubleFloat;
                 case DataTypeEnum.DtLonglong:
                     return TdmsDataType.I64;
                 case DataTypeEnum.DtDate:
                     return TdmsDataType.TimeStamp;
             }
 
-            return TdmsDataType.Double;
+            return TdmsDataType.DoubleFloat;
         }
 
         /// <summary>

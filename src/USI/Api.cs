@@ -13,7 +13,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
     /// Main Api
     /// </summary>
     [SuppressMessage("StyleCop.CSharp.ReadabilityRules", "SA1121:Use built-in type alias", Justification = "Suppressed to enable code analysis ruleset. Evaluate and potentially fix.")]
-    internal sealed class Api
+    internal sealed partial class Api
     {
         /// <summary>
         /// Holds which way the USI library can be loaded.
@@ -43,6 +43,12 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
         private static UsiLoaderState InitUsiExDll(string usiExDllName)
         {
+            // No registry or kernel32 off Windows: the runtime loads the library by its DllImport name.
+            if (System.Environment.OSVersion.Platform != System.PlatformID.Win32NT)
+            {
+                return UsiLoaderState.Core;
+            }
+
             // Try the installed library location from the registry first.
             string usiExDllFullPath = null;
             string hkLM_qualifiedKeyname = @"SOFTWARE\National Instruments\UsiCore\";
@@ -644,7 +650,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
         [DllImport(UsiExDll, CallingConvention = CallingConvention.Cdecl)]
         [SuppressMessage("StyleCop.CSharp.NamingRules", "SA1300:Element should begin with upper-case letter", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]
-        public static extern byte usiContainerGetScalarInt8(System.IntPtr container, ref tUsiStatus usiStatus);
+        public static extern sbyte usiContainerGetScalarInt8(System.IntPtr container, ref tUsiStatus usiStatus);
 
         [DllImport(UsiExDll, CallingConvention = CallingConvention.Cdecl)]
         [SuppressMessage("StyleCop.CSharp.NamingRules", "SA1300:Element should begin with upper-case letter", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]

@@ -272,9 +272,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                 {
                     case tUsiType.eInt8Usi:
                         {
-                            // Int8 arrays are returned as Byte[], the same as UInt8 arrays, so
-                            // signed values come back as unsigned bytes.
-                            Tdm.ArrayToObject_<Byte>(Api.usiContainerGetArrayInt8(src, ref usiUsingGetStatus), containerSize, ref target);
+                            Tdm.ArrayToObject_<SByte>(Api.usiContainerGetArrayInt8(src, ref usiUsingGetStatus), containerSize, ref target);
                             break;
                         }
 

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 namespace NationalInstruments.Skyline.TDMReader.USI
 {
     [SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1411:Attribute constructor should not use unnecessary parenthesis", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]
-    public class USITdmFile : TdmDataModel
+    public class USITdmFile : TdmDataModel, ITdmDataModel
     {
         /// <summary>
         /// The USI datastore that represents the USI TDMS plugin.
@@ -562,13 +562,13 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                 case tUsiType.eNoTypeUsi:
                     return TdmsPropertyDataType.String;
                 case tUsiType.eInt8Usi:
-                    return TdmsPropertyDataType.Int8;
+                    return TdmsPropertyDataType.I8;
                 case tUsiType.eInt16Usi:
-                    return TdmsPropertyDataType.Int16;
+                    return TdmsPropertyDataType.I16;
                 case tUsiType.eInt32Usi:
-                    return TdmsPropertyDataType.Int32;
+                    return TdmsPropertyDataType.I32;
                 case tUsiType.eInt64Usi:
-                    return TdmsPropertyDataType.Int64;
+                    return TdmsPropertyDataType.I64;
                 case tUsiType.eUInt8Usi:
                     return TdmsPropertyDataType.Uint8;
                 case tUsiType.eUInt16Usi:
@@ -578,22 +578,22 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                 case tUsiType.eUInt64Usi:
                     return TdmsPropertyDataType.Uint64;
                 case tUsiType.eFloat32Usi:
-                    return TdmsPropertyDataType.Float;
+                    return TdmsPropertyDataType.Single;
                 case tUsiType.eFloat64Usi:
                     return TdmsPropertyDataType.Double;
                 case tUsiType.eEnumUsi:
                 case tUsiType.eStringUsi:
                     return TdmsPropertyDataType.String;
                 case tUsiType.eTimeUsi:
-                    return TdmsPropertyDataType.Time;
+                    return TdmsPropertyDataType.TimeStamp;
             }
 
             return TdmsPropertyDataType.String;
         }
 
         /// <summary>
-        /// Same mapping as for properties, but expressed in channel data types (Single rather than
-        /// Float, Timestamp rather than Time). The two switches must be kept in step.
+        /// Same mapping as for properties, but expressed in channel data types (DoubleFloat rather
+        /// than Double). The two switches must be kept in step.
         /// </summary>
         private static TdmsDataType MapToTdmsDataType(tUsiType type)
         {
@@ -602,13 +602,13 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                 case tUsiType.eNoTypeUsi:
                     return TdmsDataType.String;
                 case tUsiType.eInt8Usi:
-                    return TdmsDataType.Int8;
+                    return TdmsDataType.I8;
                 case tUsiType.eInt16Usi:
-                    return TdmsDataType.Int16;
+                    return TdmsDataType.I16;
                 case tUsiType.eInt32Usi:
-                    return TdmsDataType.Int32;
+                    return TdmsDataType.I32;
                 case tUsiType.eInt64Usi:
-                    return TdmsDataType.Int64;
+                    return TdmsDataType.I64;
                 case tUsiType.eUInt8Usi:
                     return TdmsDataType.Uint8;
                 case tUsiType.eUInt16Usi:
@@ -620,12 +620,12 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                 case tUsiType.eFloat32Usi:
                     return TdmsDataType.Single;
                 case tUsiType.eFloat64Usi:
-                    return TdmsDataType.Double;
+                    return TdmsDataType.DoubleFloat;
                 case tUsiType.eEnumUsi:
                 case tUsiType.eStringUsi:
                     return TdmsDataType.String;
                 case tUsiType.eTimeUsi:
-                    return TdmsDataType.Timestamp;
+                    return TdmsDataType.TimeStamp;
             }
 
             return TdmsDataType.String;
