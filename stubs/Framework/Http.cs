@@ -79,7 +79,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.WebServices
             ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() }
         };
 
-        private HttpResponse(HttpStatusCode statusCode, string body)
+        internal HttpResponse(HttpStatusCode statusCode, string body)
         {
             StatusCode = statusCode;
             Body = body;
@@ -188,7 +188,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.WebServices
 
             return answer.HasError
                 ? new HttpResponse(answer.Error)
-                : HttpResponse.Json(HttpStatusCode.OK, JsonConvert.DeserializeObject(Encoding.UTF8.GetString(answer.Body)));
+                : new HttpResponse(HttpStatusCode.OK, Encoding.UTF8.GetString(answer.Body));
         }
 
         private HttpResponse Call(string methodName, System.Collections.Specialized.NameValueCollection query, string apiKey, string body)
