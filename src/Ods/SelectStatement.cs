@@ -1619,7 +1619,7 @@ namespace Ods {
       }
 
       /// <summary>
-      /// One output column. It can carry an aggregate and a unit. AggrNone (0) means a plain column
+      /// One output column. It can carry an aggregate and a unit. AgNone (0) means a plain column
       /// and is not written.
       /// </summary>
       public sealed class AttributeItem : pb::IMessage<AttributeItem>
@@ -1684,10 +1684,10 @@ namespace Ods {
         /// <summary>Field number for the "aggregate" field.</summary>
         public const int AggregateFieldNumber = 3;
         /// <summary>
-        /// Defaults to AggrNone, which is also what a reader sees when the sender sets no
+        /// Defaults to AgNone, which is also what a reader sees when the sender sets no
         /// aggregate.
         /// </summary>
-        private global::Ods.AggregateEnum aggregate_ = global::Ods.AggregateEnum.AggrNone;
+        private global::Ods.AggregateEnum aggregate_ = global::Ods.AggregateEnum.AgNone;
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
         public global::Ods.AggregateEnum Aggregate {
           get { return aggregate_; }
@@ -1732,7 +1732,7 @@ namespace Ods {
           int hash = 1;
           if (Aid != 0L) hash ^= Aid.GetHashCode();
           if (Attribute.Length != 0) hash ^= Attribute.GetHashCode();
-          if (Aggregate != global::Ods.AggregateEnum.AggrNone) hash ^= Aggregate.GetHashCode();
+          if (Aggregate != global::Ods.AggregateEnum.AgNone) hash ^= Aggregate.GetHashCode();
           if (UnitId != 0L) hash ^= UnitId.GetHashCode();
           if (_unknownFields != null) {
             hash ^= _unknownFields.GetHashCode();
@@ -1755,7 +1755,7 @@ namespace Ods {
             output.WriteRawTag(18);
             output.WriteString(Attribute);
           }
-          if (Aggregate != global::Ods.AggregateEnum.AggrNone) {
+          if (Aggregate != global::Ods.AggregateEnum.AgNone) {
             output.WriteRawTag(24);
             output.WriteEnum((int) Aggregate);
           }
@@ -1777,7 +1777,7 @@ namespace Ods {
           if (Attribute.Length != 0) {
             size += 1 + pb::CodedOutputStream.ComputeStringSize(Attribute);
           }
-          if (Aggregate != global::Ods.AggregateEnum.AggrNone) {
+          if (Aggregate != global::Ods.AggregateEnum.AgNone) {
             size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Aggregate);
           }
           if (UnitId != 0L) {
@@ -1800,7 +1800,7 @@ namespace Ods {
           if (other.Attribute.Length != 0) {
             Attribute = other.Attribute;
           }
-          if (other.Aggregate != global::Ods.AggregateEnum.AggrNone) {
+          if (other.Aggregate != global::Ods.AggregateEnum.AgNone) {
             Aggregate = other.Aggregate;
           }
           if (other.UnitId != 0L) {

@@ -10,7 +10,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace NationalInstruments.Skyline.TDMReader
 {
-    public partial class TdmsFileDataFinderServer : TdmDataModel, IDisposable
+    public partial class TdmsFileDataFinderServer : TdmDataModel, ITdmDataModel, IDisposable
     {
         #region Fields
 
