@@ -122,3 +122,13 @@ namespace NationalInstruments.Skyline.SkylineUtilities
         public static readonly ErrorCode NoElementsInJsonArray = ErrorCode.Register("WebServices", "NoElementsInJsonArray", "No elements in JSON array '{0}'.", HttpStatusCode.BadRequest, -251043);
     }
 }
+
+namespace NationalInstruments.Skyline.FileIngestion
+{
+    using NationalInstruments.Skyline.MessageBus;
+
+    public static class FileIngestionErrorCodes
+    {
+        public static readonly ErrorCode IdNotFound = ErrorCode.Register("FileIngestion", "IdNotFound", "File id not found: '{0}'.", HttpStatusCode.NotFound, -251100);
+    }
+}
