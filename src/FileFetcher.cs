@@ -244,7 +244,7 @@ namespace NationalInstruments.Skyline.TDMReader
             }
             if (response.HasError)
             {
-                throw new SkylineErrorException(new Error(TDMReaderErrorCodes.FileServiceError, response.Error.ToString()));
+                throw new SkylineErrorException(response.Error);
             }
             var fileReceiveResponse = response.ToFileGetServerPathResponse();
 
@@ -328,7 +328,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                     if (response.HasError)
                     {
-                        throw new SkylineErrorException(new Error(TDMReaderErrorCodes.FileServiceError, response.Error.ToString()));
+                        throw new SkylineErrorException(response.Error);
                     }
                     var fileReceiveResponse = response.ToFileReceiveResponse();
 
@@ -421,6 +421,11 @@ namespace NationalInstruments.Skyline.TDMReader
         public string GetDownloadedLocalFileWithDesiredExtension(string fileId, string desiredExtension)
         {
             return GetPathInLocalCache("completeFile_" + _instanceId + fileId + desiredExtension, fileId);
+        }
+
+        public string GetTempFolderInstanceInCachePath()
+        {
+            return Path.Combine(LocalCachePath, "temp_" + Guid.NewGuid().ToString("N"));
         }
 
         private static string GetPathInLocalCache(string fileName, string id)

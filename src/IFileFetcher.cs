@@ -28,13 +28,17 @@ namespace NationalInstruments.Skyline.TDMReader
         /// <exception cref="SkylineErrorException">With Error of type TDMReaderErrorCodes.DownloadTimedOut if didn't download in time specified in constructor, or</exception>
         /// <exception cref="SkylineErrorException">With Error of type TDMReaderErrorCodes.DownloadFailed if file not save-able or other issues writing, or</exception>
         /// <exception cref="SkylineErrorException">With Error of type TDMReaderErrorCodes.FileServiceFailed if can't publish request to server, or</exception>
-        /// <exception cref="SkylineErrorException">With Error of type TDMReaderErrorCodes.FileServiceError if the file service replies with an error.</exception>
+        /// <exception cref="SkylineErrorException">With the file service's own Error if it replies with an error.</exception>
 		string DownloadOrGetFile(string fileId, string desiredExtension);
         /// <summary>
         /// Returns null when no cached copy with that extension exists.
         /// </summary>
         string GetAlreadyDownloadedFile(string fileId, string desiredExtension);
         string GetDownloadedLocalFileWithDesiredExtension(string fileId, string desiredExtension);
+        /// <summary>
+        /// A new folder path inside the local cache, not yet created, for one write's temporary files.
+        /// </summary>
+        string GetTempFolderInstanceInCachePath();
         Error TrySetConfiguration(List<SectionKeyValues> sections, string configurationName);
     }
 }

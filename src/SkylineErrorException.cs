@@ -16,13 +16,13 @@ namespace NationalInstruments.Skyline.TDMReader
         /// <summary>
         /// Carries a structured Error plus an HTTP status for callers that map errors to responses.
         /// </summary>
-        public SkylineErrorException(Error errorObject, HttpStatusCode httpStatusCode) : base()
+        public SkylineErrorException(Error errorObject, HttpStatusCode httpStatusCode) : base(errorObject)
         {
             this.ErrorObject = errorObject;
             this.HttpStatusCode = httpStatusCode;
         }
 
-        public SkylineErrorException(Error errorObject) : base()
+        public SkylineErrorException(Error errorObject) : base(errorObject)
         {
             this.ErrorObject = errorObject;
             // Without an explicit status, BadRequest is used.

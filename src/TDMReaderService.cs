@@ -40,7 +40,7 @@ namespace NationalInstruments.Skyline.TDMReader
         private readonly TracePoint _traceVerbose;
         private const int NumInstanceConsumers = 1;
         private const int NumWorkConsumers = 1;
-        private FileFetcherClient _fileFetcher;
+        private FileFetcher _fileFetcher;
 
         private TdmsProcessing _tdmsProcessing;
 
@@ -80,14 +80,13 @@ namespace NationalInstruments.Skyline.TDMReader
             // These locals take ownership of the two disposables until construction succeeds. They
             // are cleared after Initialize, so the finally block disposes the objects only when a
             // step before that throws.
-            FileFetcherClient fileFetcher = null;
+            FileFetcher fileFetcher = null;
             TdmsProcessing tdmsProcessing = null;
             try
             {
-                _fileFetcher = new FileFetcherClient(
-                    MessageService,
+                _fileFetcher = new FileFetcher(
+                    this,
                     TraceLogger,
-                    new FileSystemBackingFolder(),
                     60000);
                 fileFetcher = _fileFetcher;
 
@@ -104,7 +103,7 @@ namespace NationalInstruments.Skyline.TDMReader
                 RegisterWorkSubscriberCallback(typeof(TDMReaderQueryUniqueValuesRequest), _tdmsProcessing.HandleAmqpQueryUniqueValues);
                 RegisterWorkSubscriberCallback(typeof(TDMReaderGetGroupsRequest), _tdmsProcessing.HandleAmqpGetGroups);
                 RegisterWorkSubscriberCallback(typeof(TDMReaderQueryFilesRequest), _tdmsProcessing.HandleAmqpQueryFiles);
-                RegisterWorkSubscriberCallback(typeof(TDMReaderQueryChannelsRequest), _tdmsProcessing.HandleAmqpQueryFiles);
+                RegisterWorkSubscriberCallback(typeof(TDMReaderQueryChannelsRequest), _tdmsProcessing.HandleAmqpQueryChannels);
                 RegisterWorkSubscriberCallback(typeof(TDMReaderGetChannelsRequest), _tdmsProcessing.HandleAmqpGetChannels);
 
                 Initialize();
@@ -319,7 +318,7 @@ namespace NationalInstruments.Skyline.TDMReader
         /// <param name="request">The http request</param>
         /// <param name="channelSpecifications">A list of channels to compute statistics about. Contains channels, start indices, and end indices</param>
         /// <returns>A dictionary of file stats keyed by file ID and channel names</returns>
-        ReturnedXYData ITDMReaderWebService.QueryData(IHttpRequest request, QueryDataSpecifier channelSpecifications)
+        Http.V1.ReturnedXYData ITDMReaderWebService.QueryData(IHttpRequest request, QueryDataSpecifier channelSpecifications)
         {
             if (!TdmsProcessing.IsAllowedQueryData(request.AuthResult))
             {
@@ -470,12 +469,11 @@ namespace NationalInstruments.Skyline.TDMReader
             }
 
             // A null request or a null specification list yields null ChannelSpecifications.
-            // Channel length is not calculated.
             var httpData = new TDMReaderQueryChannelsRequestBody()
             {
                 ChannelSpecifications = queryChannelsRequest?.ChannelSpecifications?.Select(oneChannelSpecifier =>
                     Helpers.ToOneChannelSpecifier(oneChannelSpecifier)).ToList(),
-                CalculateChannelLength = false
+                CalculateChannelLength = queryChannelsRequest?.CalculateChannelLength ?? false
             };
 
             try
@@ -505,7 +503,7 @@ namespace NationalInstruments.Skyline.TDMReader
             return new RootEndpointResponse()
             {
                 Version = "23.5.1.49187",
-                V1 = new V1Operations()
+                V1 = new Http.V1.V1Operations()
             };
         }
 
@@ -515,14 +513,14 @@ namespace NationalInstruments.Skyline.TDMReader
         /// <param name="request">The http request</param>
         /// <param name="version">The version of operations to query</param>
         /// <returns>An HttpResponse with the root TDM Reader Endpoint</returns>
-        V1Operations ITDMReaderWebService.RootEndpointWithVersion(IHttpRequest request, string version)
+        Http.V1.V1Operations ITDMReaderWebService.RootEndpointWithVersion(IHttpRequest request, string version)
         {
             switch (version)
             {
                 // Only "v1" is recognised. Any other value, including a different case, gets
                 // NotFound.
                 case "v1":
-                    return new V1Operations();
+                    return new Http.V1.V1Operations();
                 default:
                     request.SendResponse(new HttpResponse(new Error(WebServicesErrorCodes.NotFound)));
                     return null;

@@ -16,7 +16,7 @@ using NationalInstruments.Skyline.MessageBus.Auth;
 using NationalInstruments.Skyline.MessageBus.Errors;
 using NationalInstruments.Skyline.MessageBus.Interfaces;
 using NationalInstruments.Skyline.SkylineUtilities;
-using NationalInstruments.Skyline.TDMReader.Queryable;
+using NationalInstruments.Skyline.TDMReader.TDMReaderMessages;
 using NationalInstruments.Skyline.TDMReader.TdmInterface;
 using NationalInstruments.Skyline.TDMReader.USI;
 using NationalInstruments.Tdms;
@@ -40,6 +40,11 @@ namespace NationalInstruments.Skyline.TDMReader
 					return new TDMReaderMessages.TDMReaderQueryChannelsResponse(generic, fileInformationList);
 				},
 				error => new TDMReaderMessages.TDMReaderQueryChannelsResponse(generic, error));
+		}
+
+		internal void HandleAmqpQueryChannels(GenericMessage generic)
+		{
+			HandleAmqpQueryChannels(generic, generic.ToTDMReaderQueryChannelsRequest(), _service.MessageService.PublishResponse, generic.AuthResult);
 		}
 
 		internal void HandleAmqpGetGroups(GenericMessage generic)

@@ -2,7 +2,6 @@
 
 using NationalInstruments.Skyline.MessageBus;
 using NationalInstruments.Skyline.MessageBus.Interfaces;
-using NationalInstruments.Skyline.TDMReader.NitdmsAccess;
 using NationalInstruments.Skyline.TDMReader.TDMReaderMessages;
 using NationalInstruments.Skyline.TDMReader.TdmInterface;
 using NationalInstruments.Skyline.TDMReader.USI;

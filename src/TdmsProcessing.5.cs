@@ -19,7 +19,7 @@ namespace NationalInstruments.Skyline.TDMReader
         internal partial class CacheDataGroup
         {
             [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "I want protection against exceptions. We fall through and handle things correctly.")]
-            private bool FetchData(string hash, XYChannels groupingItem, ReturnedXYDataInternal finalResult, DataWindow window, List<FileFetcherUtilities.IUnknown> refCountedFiles, int grouping, bool useX, HttpAuthentication authentication)
+            private bool FetchData(string hash, XYChannels groupingItem, ReturnedXYDataInternal finalResult, DataWindow window, List<IUnknown> refCountedFiles, int grouping, bool useX, HttpAuthentication authentication)
             {
                 try
                 {
@@ -135,7 +135,7 @@ namespace NationalInstruments.Skyline.TDMReader
             /// finalResult.Data[grouping]. Extra outputs produced by grouping or calculated
             /// functions are appended to extraDataReturned, never placed in finalResult.
             /// </summary>
-            private void FillInDataForOneGrouping(XYChannels groupingItem, ReturnedXYDataInternal finalResult, DataWindow window, List<FileFetcherUtilities.IUnknown> refCountedFiles, int grouping, HttpAuthentication authentication, AsyncStatusResult status, List<XYDataInternal> extraDataReturned, CancellationToken cancellationToken)
+            private void FillInDataForOneGrouping(XYChannels groupingItem, ReturnedXYDataInternal finalResult, DataWindow window, List<IUnknown> refCountedFiles, int grouping, HttpAuthentication authentication, AsyncStatusResult status, List<XYDataInternal> extraDataReturned, CancellationToken cancellationToken)
             {
                 var sw = new Stopwatch();
                 sw.Start();
@@ -392,8 +392,8 @@ namespace NationalInstruments.Skyline.TDMReader
                             var dataTime = new tUsiTime[firstProperties.DataCount];
                             // The array is filled after it is attached to the synthetic channel.
                             // This works because the same array instance is written to in place.
-                            var tmp = CreateSyntheticX(allChannels, groupingOutput, dataTime, null, DataTypeDeconstructed.tdmsDataTypeABSOLUTE_TIME);
-                            tmp.Channel = new SimulatedTdmsChannel(DataTypeDeconstructed.tdmsDataTypeABSOLUTE_TIME, firstProperties.DataCount);
+                            var tmp = CreateSyntheticX(allChannels, groupingOutput, dataTime, null, Tdms.TdmsDataType.TimeStamp);
+                            tmp.Channel = new SimulatedTdmsChannel(Tdms.TdmsDataType.TimeStamp, firstProperties.DataCount);
 
                             Debug.Assert(wf_start_time != null, "wf_start_time != null");
                             // convert time properties in XYDataInternal
@@ -409,8 +409,8 @@ namespace NationalInstruments.Skyline.TDMReader
                         {
                             // number series
                             var data = new double[firstProperties.DataCount];
-                            var tmp = CreateSyntheticX(allChannels, groupingOutput, null, data, DataTypeDeconstructed.tdmsDataTypeFLOAT64);
-                            tmp.Channel = new SimulatedTdmsChannel(DataTypeDeconstructed.tdmsDataTypeFLOAT64, firstProperties.DataCount);
+                            var tmp = CreateSyntheticX(allChannels, groupingOutput, null, data, Tdms.TdmsDataType.DoubleFloat);
+                            tmp.Channel = new SimulatedTdmsChannel(Tdms.TdmsDataType.DoubleFloat, firstProperties.DataCount);
 
                             var seconds = wf_start_offset;
                             for (var i = 0; i < firstProperties.DataCount; i++)

@@ -18,8 +18,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
-using static NationalInstruments.Skyline.TDMReader.TDMReaderMessages;
-using static NationalInstruments.Skyline.TDMReader.USI;
+using NationalInstruments.Skyline.TDMReader.TDMReaderMessages;
+using NationalInstruments.Skyline.TDMReader.USI;
 using ReturnedCachePath = System.Collections.Generic.Dictionary<string, string>;
 
 namespace NationalInstruments.Skyline.TDMReader

@@ -926,7 +926,7 @@ namespace NationalInstruments.Skyline.TDMReader
             /// </summary>
             private void SplitChannelsCacheFillInDataForOneGrouping(XYChannels groupingItem,
                 ReturnedXYDataInternal finalResult, DataWindow window,
-                List<FileFetcherUtilities.IUnknown> refCountedFiles, int grouping,
+                List<IUnknown> refCountedFiles, int grouping,
                 TDMReaderQueryUniqueValuesRequestBody request, HttpAuthentication authentication,
                 AsyncStatusResult status, List<XYDataInternal> extraDataReturned, CancellationToken cancellationToken)
             {

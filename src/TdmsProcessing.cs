@@ -537,14 +537,16 @@ namespace NationalInstruments.Skyline.TDMReader
                     {
                         ChannelSpecifications = request.ChannelSpecifications,
                     };
-                    TDMReaderQueryDataResponseBody response = this.QueryData(
+                    object response = this.QueryData(
                         body,
                         HttpAuthentication.Create(request.Header.User(), request.Header.ApiKey),
                         msNow);
-                    // The response body is cast to ReturnedXYDataInternal, so QueryData must
-                    // return that type or the cast throws. That exception is then reported as an
-                    // error response.
-                    return new TDMReaderQueryDataResponse(generic, ((ReturnedXYDataInternal)response).ToReturnedXYData());
+                    // QueryData returns a ReturnedXYDataInternal, or TransposedResults when output
+                    // object names were given; the latter goes in TransposedData.
+                    return new TDMReaderQueryDataResponse(generic, (response as ReturnedXYDataInternal)?.ToReturnedXYData())
+                    {
+                        TransposedData = response as TransposedResults
+                    };
                 },
                 createErrorResponse: (error) =>
                 {

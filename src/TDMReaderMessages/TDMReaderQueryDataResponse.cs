@@ -20,5 +20,11 @@ namespace NationalInstruments.Skyline.TDMReader.TDMReaderMessages
 
         [JsonProperty("returnedXYData")]
         public ReturnedXYData ReturnedXYData { get; set; }
+
+        /// <summary>
+        /// The rows of a query that names output objects (DataWindow.OutputObjectNames), instead of ReturnedXYData.
+        /// </summary>
+        [JsonProperty("transposedData", NullValueHandling = NullValueHandling.Ignore)]
+        public object TransposedData { get; set; }
     }
 }
