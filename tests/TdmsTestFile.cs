@@ -10,7 +10,7 @@ namespace TDMReader.Tests
     /// Writes a one-segment TDMS file by hand (public TDMS format), so that the readers are tested on
     /// bytes that neither of them wrote: root, group and channel properties, and contiguous raw data.
     /// </summary>
-    internal sealed class TdmsTestFile
+    public sealed class TdmsTestFile
     {
         private const uint TypeI32 = 3, TypeDouble = 10, TypeString = 0x20, TypeTimeStamp = 0x44;
         private readonly List<(string Path, Dictionary<string, object> Properties, uint Type, Array Data)> _objects = new List<(string, Dictionary<string, object>, uint, Array)>();
