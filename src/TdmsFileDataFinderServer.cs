@@ -244,7 +244,7 @@ namespace NationalInstruments.Skyline.TDMReader
         }
 
         /// <summary>
-        /// Only the session is disposed; the file helper is not disposed here.
+        /// The file helper closes its connection; a session closes the connection it opened.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -252,6 +252,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 if (disposing)
                 {
+                    (_fileHelper as IDisposable)?.Dispose();
                     _session?.Dispose();
                 }
                 _disposed = true;
