@@ -86,7 +86,7 @@ namespace TDMReader.Stubs
                 {
                     context = _listener.GetContext();
                 }
-                catch (Exception) when (!_listener.IsListening)
+                catch (Exception)
                 {
                     return;
                 }
