@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using NationalInstruments.Skyline.TDMReader;
 using Newtonsoft.Json.Linq;
+using TDMReader.Stubs;
 using Xunit;
 
 namespace TDMReader.Tests
@@ -184,6 +185,24 @@ namespace TDMReader.Tests
             }
         }
 
-        // dfs:// ids against the DataFinder stand-in: added by the lead with the DataFinder client.
+        [Fact]
+        public void QueryDataOnDataFinderFile()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_service.Folder, "datafinder")).FullName;
+            File.Copy(new Uri(_fileUri).LocalPath, Path.Combine(folder, "run7.tdms"), true);
+            using (var dataFinder = new DataFinderStandIn(folder, 0, "tester", "secret", "Local"))
+            {
+                var id = "dfs://datafinder?url=" + Uri.EscapeDataString(dataFinder.Url) + "&query=" + Uri.EscapeDataString(
+                    "{\"columns\":[{\"aid\":1,\"attribute\":\"*\"}],\"where\":[{\"condition\":{\"aid\":1,\"attribute\":\"name\",\"operator\":\"OP_EQ\",\"stringArray\":{\"values\":[\"run7.tdms\"]}}}]}");
+                var (status, body) = _service.Post("QueryData", new { channelSpecifications = new { xyChannels = new[]
+                {
+                    new { xChannel = Channel(id, "Measured", "Time"), yChannels = new[] { Channel(id, "Measured", "Voltage") } },
+                } } });
+                Assert.Equal(HttpStatusCode.OK, status);
+                var data = body["data"].Single();
+                Assert.Equal(new object[] { Start, Start.AddSeconds(3) }, Values(new[] { data["x"]["stringData"].First, data["x"]["stringData"].Last }));
+                Assert.Equal(new object[] { 0.5, 1.5, 2.5, 1.5 }, Values(data["y"][0]["numericData"]));
+            }
+        }
     }
 }
