@@ -111,7 +111,7 @@ namespace NationalInstruments.Skyline.TDMReader
             // Without an explicit limit, at most 100 groups are returned.
             int maxGroupsCount = maxGroupsToReturn ?? 100;   // Limit the total number of groups we return
 
-            var firstChannel = allChannels[0].DoubleData;
+            var firstChannel = (Array)allChannels[0].DoubleData ?? (Array)allChannels[0].StringData ?? allChannels[0].TimeData;
 
             var totalChannels = allChannels.Count;
             int countInGroup = 0;
@@ -217,50 +217,44 @@ namespace NationalInstruments.Skyline.TDMReader
                             t.Y.RemoveAt(t.Y.Count - 1);
                         }
                         allChannelsList.Add(dataReturned);
-
-                        // Once the last group has been written, the source arrays are cut down to
-                        // xStopPos items.
-                        if (isLastItem)
-                        {
-                            var tooFar = xStopPos;
-                            foreach (var theArrayPart in allChannels)
-                            {
-                                if (theArrayPart.DoubleData != null)
-                                {
-                                    var tempArray = theArrayPart.DoubleData;
-                                    Array.Resize(ref tempArray, tooFar);
-                                    theArrayPart.DoubleData = tempArray;
-                                }
-
-                                if (theArrayPart.StringData != null)
-                                {
-                                    var tempArray = theArrayPart.StringData;
-                                    Array.Resize(ref tempArray, tooFar);
-                                    theArrayPart.StringData = tempArray;
-                                }
-
-                                if (theArrayPart.TimeData != null)
-                                {
-                                    var tempArray = theArrayPart.TimeData;
-                                    Array.Resize(ref tempArray, tooFar);
-                                    theArrayPart.TimeData = tempArray;
-                                }
-
-                            }
-                        }
-                        
                     }
                     countInGroup++;
                     firstItemInGroup = r;
-                    // When the group limit is reached, r is moved so the next pass is the last
-                    // item; that pass closes the open group and the loop ends.
                     if (countInGroup >= maxGroupsCount)
                     {
-                        if (!isLastItem)
-                        {
-                            r = firstChannel.Length - 1;    // Trick the loop into exiting early
-                        }
+                        break;
                     }
+                }
+            }
+
+            // Once the last group has been written, the source arrays are cut down to the first
+            // group's xStopPos items.
+            if (xStopPos > 0)
+            {
+                var tooFar = xStopPos;
+                foreach (var theArrayPart in allChannels)
+                {
+                    if (theArrayPart.DoubleData != null)
+                    {
+                        var tempArray = theArrayPart.DoubleData;
+                        Array.Resize(ref tempArray, tooFar);
+                        theArrayPart.DoubleData = tempArray;
+                    }
+
+                    if (theArrayPart.StringData != null)
+                    {
+                        var tempArray = theArrayPart.StringData;
+                        Array.Resize(ref tempArray, tooFar);
+                        theArrayPart.StringData = tempArray;
+                    }
+
+                    if (theArrayPart.TimeData != null)
+                    {
+                        var tempArray = theArrayPart.TimeData;
+                        Array.Resize(ref tempArray, tooFar);
+                        theArrayPart.TimeData = tempArray;
+                    }
+
                 }
             }
 

@@ -427,7 +427,8 @@ namespace NationalInstruments.Skyline.TDMReader
                 // the same.
                 return string.Join(",", new object[] { window.Decimatex, window.Xmin, window.Xmax, window.ShowLines,
                                                       window.ShowPoints, window.Xlog, window.Ylog, window.Ymin,
-                                                      window.Ymax, window.Decimatey, window.Sort });
+                                                      window.Ymax, window.Decimatey, window.Sort, window.IgnoreXforDecimation,
+                                                      window.UseWaveformProperties, window.XminStringData, window.XmaxStringData });
             }
 
             public string GetDecimatingHashForChannel(OneChannelSpecifier specifier, List<IUnknown> refCountedFiles, HttpAuthentication authentication)

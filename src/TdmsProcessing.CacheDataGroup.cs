@@ -135,13 +135,12 @@ namespace NationalInstruments.Skyline.TDMReader
                                         allChannels[i].DoubleData == null ||
                                         !(allChannels[i].DoubleData.Any());
 
+                                    timestampsalreadyDecimatedByIndex[i - offset] = offset;
                                     if (thisChannelIsAllNull)
                                     {
                                         offset++;
                                         wasAnAllNullStringChannel.Add(i);
                                     }
-
-                                    timestampsalreadyDecimatedByIndex[i] = offset;
                                 }
 
                                 // The indices are removed from highest to lowest so that the
@@ -195,25 +194,23 @@ namespace NationalInstruments.Skyline.TDMReader
                                     if (allChannels[decimatedIndex].TimeData != null)
                                     {
                                         timestampDecimation[decimatedIndex].FromDoubleToTime(
-                                            ydecimated[decimatedIndex],
+                                            ydecimated[i],
                                             out yTimeDecimatedResult);
-                                        ydecimated[decimatedIndex] = null;
+                                        ydecimated[i] = null;
                                     }
 
                                     if (allChannels[decimatedIndex].StringData != null)
                                     {
                                         stringDecimation[decimatedIndex].FromDoubleToString(
-                                            ydecimated[decimatedIndex],
+                                            ydecimated[i],
                                             out yStringDecimatedResult);
-                                        ydecimated[decimatedIndex] = null;
+                                        ydecimated[i] = null;
                                     }
 
                                     AddDecimationInfo(allChannels[decimatedIndex].Data, yChannels[i].Length,
                                         lossyDecimation || channelsHaveDifferentLengths);
 
-                                    // ydecimated is indexed by y position i. The time and string
-                                    // branches above null out entries at decimatedIndex, which is
-                                    // a different slot once channels were skipped.
+                                    // ydecimated is indexed by y position i.
                                     allChannels[decimatedIndex].DoubleData =
                                         ydecimated != null ? ydecimated[i] : null;
                                     allChannels[decimatedIndex].TimeData = yTimeDecimatedResult;

@@ -138,9 +138,9 @@ namespace NationalInstruments.Skyline.TDMReader.Decimation
                 if (constraints.UniformX)
                 {
                     // The end of bin i is the first index whose X reaches tick i+1. For example,
-                    // X0=0, Dx=0.5 and a tick at 1.2 give ceil(2.4)=3. The value is clamped to len
-                    // and to the int range before the cast.
-                    endIndex = Math.Min((int)ConstraintsInternal.BringDoubleInIntRange(Math.Ceiling((xAxis.Get(i+1) - constraints.X0) / constraints.Dx)), len);
+                    // X0=0, Dx=0.5 and a tick at 1.2 give ceil(2.4)=3. The value is clamped to the
+                    // int range before the cast, then to [startIndex, len].
+                    endIndex = Math.Max(startIndex, Math.Min((int)ConstraintsInternal.BringDoubleInIntRange(Math.Ceiling((xAxis.Get(i+1) - constraints.X0) / constraints.Dx)), len));
                 }
                 else
                 {
@@ -1217,6 +1217,7 @@ public class ConstraintInternal
             {
                 // Region map is a single band. We need all the points in this band.
                 var buffer = new PointsBuffer(len, channels);
+                for (var i = xRegion.Min; i < xRegion.MaxExclusive; i++) buffer.Append(i);
                 return buffer.GetData(constraints, xRegion, x, y);
             }
 
