@@ -1217,7 +1217,11 @@ public class ConstraintInternal
             {
                 // Region map is a single band. We need all the points in this band.
                 var buffer = new PointsBuffer(len, channels);
-                for (var i = xRegion.Min; i < xRegion.MaxExclusive; i++) buffer.Append(i);
+                for (var i = xRegion.Min; i < xRegion.MaxExclusive; i++)
+                {
+                    buffer.Append(i);
+                }
+
                 return buffer.GetData(constraints, xRegion, x, y);
             }
 
