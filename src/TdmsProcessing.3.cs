@@ -334,13 +334,9 @@ namespace NationalInstruments.Skyline.TDMReader
                     {
                         actualResult = new double[channelLength];
 
-                        // The function sees only the plain Y channels, without filter or group
-                        // channels.
+                        // The function sees only the plain Y channels, without group channels;
+                        // the filter removed its channels already, or never added them.
                         int normalChannelCount = groupingItem.Ychannels.Count;
-                        if (groupingItem.DataWindow.FilterChannels != null)
-                        {
-                            normalChannelCount -= groupingItem.DataWindow.FilterChannels.Count;
-                        }
                         if (groupingItem.DataWindow.GroupChannels != null)
                         {
                             normalChannelCount -= groupingItem.DataWindow.GroupChannels.Count;
@@ -371,27 +367,28 @@ namespace NationalInstruments.Skyline.TDMReader
         }
 
         private static void FilterResultsForOneGroup(XYChannels groupingItem, List<ChannelAndOutput> allChannels, int grouping,
-            ref long channelLength, ReturnedXYDataInternal returnedData, ITraceLogger traceLogger, ref bool hasX)
+            ref long channelLength, ReturnedXYDataInternal returnedData, ITraceLogger traceLogger, ref bool hasX, int offsetStart)
         {
             var filter = groupingItem.DataWindow?.Filter;
             if (!string.IsNullOrEmpty(filter))
             {
-                // Filtering needs an X channel to report which rows remain, so a row index 0..n-1
-                // is added as X when none exists.
+                // Filtering needs an X channel to report which rows remain, so the row index
+                // (from the first row read) is added as X when none exists; it reports the file's
+                // length, which the filter's same-length check compares.
                 var indexVector = new bool[channelLength];
                 if (!hasX)
                 {
                     double[] l = new double[channelLength];
                     for (int i = 0; i < channelLength; i++)
                     {
-                        l[i] = (double)i;
+                        l[i] = (double)i + offsetStart;
                     }
                     returnedData.Data[grouping].X = new OneChannelDataInternal();
                     var newChannel = new ChannelAndOutput
                     {
                         DoubleData = l,
                         Data = returnedData.Data[grouping].X,
-                        Channel = new SimulatedTdmsChannel(TdmsDataType.I32, l.Length)
+                        Channel = new SimulatedTdmsChannel(TdmsDataType.I32, allChannels.First().Channel.DataCount)
                     };
                     allChannels.Add(newChannel);
                     hasX = true;

@@ -402,9 +402,9 @@ namespace NationalInstruments.Skyline.TDMReader
                 }
 
                 long index = skipTakeReturn.GetMaxIndexToTake(groupNames.Count);
-                // The list is presized to the number of names taken. GetMaxIndexToTake bounds the
-                // end index by the group count, so skip through index covers the requested window.
-                groups.Names = new List<string>((int)(index - skipTakeReturn.Skip));
+                // The list is presized to the number of names taken, none when skip is past the
+                // end index that GetMaxIndexToTake bounds by the group count.
+                groups.Names = new List<string>((int)Math.Max(0, index - skipTakeReturn.Skip));
                 // The loop runs only when skip is below the bound, so a skip past the end yields
                 // an empty list.
                 for (int i = skipTakeReturn.Skip; i < index; ++i)

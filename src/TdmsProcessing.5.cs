@@ -62,9 +62,9 @@ namespace NationalInstruments.Skyline.TDMReader
             }
 
             /// <summary>
-            /// Returns the distinct values sorted in ascending order. Collection stops once more
-            /// than max distinct values are seen, so the result can hold max + 1 values, not the
-            /// full set. A null array is returned as null.
+            /// Returns the distinct values sorted in ascending order. Collection stops once max
+            /// distinct values are seen; a max of 0 (none given) collects them all. A null array
+            /// is returned as null.
             /// </summary>
             private T[] UniqueValues<T>(T[] items, int max)
             {
@@ -75,7 +75,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     {
                         if (set.Add(value))
                         {
-                            if (set.Count > max)
+                            if (set.Count == max)
                                 break;
                         }
                     }
@@ -158,7 +158,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     var channel = ResolveChannelUsingLocalCaching(refCountedFiles, authentication, yChannel, out cacheChannelData);
                     cachingChannelData[i] = cacheChannelData;
                     groupingOutput.Y[i] = _service.AllocateAndInitializeData(channel);
-                    allChannels.Add(new ChannelAndOutput {Channel = channel, Data = groupingOutput.Y[i]});
+                    allChannels.Add(new ChannelAndOutput {Channel = channel, Data = groupingOutput.Y[i], CancellationToken = cancellationToken});
                 }
                 // With no Y channels the grouping keeps its empty Y list and no X. An X with no Y
                 // is not supported.
@@ -177,7 +177,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     var channel = ResolveChannelUsingLocalCaching(refCountedFiles, authentication, xChannel, out cacheChannelData);
                     cachingChannelData[yChannelsCount] = cacheChannelData;
                     groupingOutput.X = _service.AllocateAndInitializeData(channel);
-                    allChannels.Add(new ChannelAndOutput {Channel = channel, Data = groupingOutput.X});
+                    allChannels.Add(new ChannelAndOutput {Channel = channel, Data = groupingOutput.X, CancellationToken = cancellationToken});
                 }
                 else if (allChannels.Any() && UseWaveformProperties(window))
                 {
@@ -296,22 +296,23 @@ namespace NationalInstruments.Skyline.TDMReader
                     return;
                 }
 
-                // All channels in a grouping are taken to share the length of the first one.
-                long channelLengthIn = allChannels.First().Data.UndecimatedLength;
+                // All channels in a grouping are taken to share the length read of the first one,
+                // which is the subset's when a window narrowed the read.
+                long channelLengthIn = GetChannelCount(allChannels.First());
                 // ASSUMPTION: everything except sorting/grouping/filtering channels is y data value...
                 int specialChannels =
                     ChannelCountFromOptionalList(window?.SortChannels) +
                     ChannelCountFromOptionalList(window?.GroupChannels) +
-                    ChannelCountFromOptionalList(window?.FilterChannels);
-                // Sort, group and filter channels are appended after the real Y channels, so the
-                // real Y count is the total minus those special lists.
+                    (string.IsNullOrEmpty(window?.Filter) ? 0 : ChannelCountFromOptionalList(window?.FilterChannels));
+                // Group, filter (only with a filter) and sort channels are appended after the real
+                // Y channels, so the real Y count is the total minus those special lists.
                 var originalYChannels = groupingItem.Ychannels.Count - specialChannels;
                 // Order matters here. Sort runs before filter, calculated functions and grouping,
                 // and each step may change hasX, channelLengthIn or the channel list for the steps
                 // after it.
                 Sort(groupingItem, allChannels, grouping, channelLengthIn, groupingOutput, subset, finalResult, originalYChannels, ref hasX);
 
-                FilterResultsForOneGroup(groupingItem, allChannels, grouping, ref channelLengthIn, finalResult, TraceLogger, ref hasX);
+                FilterResultsForOneGroup(groupingItem, allChannels, grouping, ref channelLengthIn, finalResult, TraceLogger, ref hasX, subset?.OffsetStart ?? 0);
 
                 // The first split is allChannels itself. Splits at index i line up with
                 // groupingOutputs[i].
@@ -570,11 +571,11 @@ namespace NationalInstruments.Skyline.TDMReader
                             }
                             else if (str.StartsWith("s", StringComparison.Ordinal))
                             {
-                                // Sort-channel numbers are relative to the first channel after the
-                                // real Y channels. For example, with 3 real Y channels, "s1" maps
-                                // to index 4.
-                                var index = Convert.ToInt32(str.Substring(1)) + originalYChannels;
-                                if (index >= originalYChannels && index < originalYChannels + sortChannels)
+                                // Sort-channel numbers are relative to the first sort channel, which
+                                // comes last in Ychannels. For example, with 3 Y, group or filter
+                                // channels before 2 sort channels, "s1" maps to index 4.
+                                var index = Convert.ToInt32(str.Substring(1)) + groupingItem.Ychannels.Count - sortChannels;
+                                if (index >= groupingItem.Ychannels.Count - sortChannels && index < groupingItem.Ychannels.Count)
                                 {
                                     channelIndex = index;
                                 }
