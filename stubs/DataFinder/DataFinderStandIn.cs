@@ -104,6 +104,8 @@ namespace TDMReader.Stubs
                         body = new ErrorInfo { ErrCode = ods?.Code ?? ErrorCode.AoSystemProblem, Reason = e.Message }.ToByteArray();
                     }
                     response.ContentType = ContentType;
+                    response.ContentLength64 = body.Length;
+                    response.KeepAlive = false;   // a connection per request: under Mono a kept one can go stale between calls
                     response.OutputStream.Write(body, 0, body.Length);
                 }
             }
