@@ -170,6 +170,7 @@ namespace NationalInstruments.Skyline.SkylineUtilities.WebServices
             context.Response.StatusCode = (int)response.StatusCode;
             context.Response.ContentType = "application/json";
             context.Response.ContentLength64 = bytes.Length;
+            context.Response.KeepAlive = false;   // a connection per request: under Mono a kept one can go stale between calls
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }
