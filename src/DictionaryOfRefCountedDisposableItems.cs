@@ -31,6 +31,12 @@ namespace NationalInstruments.Skyline.TDMReader
             /// </summary>
             private Int64 _refCount = 1;
 
+            /// <summary>
+            /// Set under the lock by the release that disposes the item, so a second release that
+            /// also saw zero does not dispose it again.
+            /// </summary>
+            private bool _released;
+
             public RefCountedDisposable(TContained contained)
             {
                 _contained = contained;
@@ -52,10 +58,12 @@ namespace NationalInstruments.Skyline.TDMReader
                     lock (LockObject)
                     {
                         retval = Interlocked.Read(ref _refCount);
-                        if (retval != 0)
+                        if (retval != 0 || _released)
                         {
                             return retval;
                         }
+
+                        _released = true;
 
                         // Removing before Dispose keeps GetOrCreateItem from handing out an item
                         // that is already being disposed.

@@ -52,10 +52,7 @@ namespace NationalInstruments.Skyline.TDMReader
             }
 
             // Disk caching is enabled unless explicitly disabled
-            if (string.Equals(ConfigurationManagerService.GetValue(tdmReaderSection, "UseLocalFileCache", true.ToString()), true.ToString(), StringComparison.OrdinalIgnoreCase))
-            {
-                _useLocalFileCache = true;
-            }
+            _useLocalFileCache = string.Equals(ConfigurationManagerService.GetValue(tdmReaderSection, "UseLocalFileCache", true.ToString()), true.ToString(), StringComparison.OrdinalIgnoreCase);
 
             // The folder is OutputPath, then a per-service-and-configuration name unless
             // configured, then "LocalFileCache".
@@ -64,6 +61,7 @@ namespace NationalInstruments.Skyline.TDMReader
             if (_useLocalFileCache)
             {
                 LocalCachePath = _outputDirectory;
+                _localFileCacheCleaner?.Dispose();
                 _localFileCacheCleaner = new LocalFileCacheCleaner(LocalCachePath, _traceLogger);
                 _localFileCacheCleaner?.Cleanup();
             }
@@ -257,6 +255,7 @@ namespace NationalInstruments.Skyline.TDMReader
             }
             catch (IOException)
             {
+                DeleteFile(desiredFile);
                 throw new SkylineErrorException(new Error(TDMReaderErrorCodes.DownloadFailed, fileId));
             }
 
@@ -310,16 +309,16 @@ namespace NationalInstruments.Skyline.TDMReader
 
             using (var requestStatus = new RequestStatus())
             {
+                lock (_lockObj)
+                {
+                    // Registered before the request is sent so packets arriving at once
+                    // already find the status; Add throws if the same file id is already
+                    // downloading, before the finally below could remove that download's status.
+                    _currentlyActiveDownloads.Add(fileId, requestStatus);
+                }
+
                 try
                 {
-                    lock (_lockObj)
-                    {
-                        // Registered before the request is sent so packets arriving at once
-                        // already find the status; Add throws if the same file id is already
-                        // downloading.
-                        _currentlyActiveDownloads.Add(fileId, requestStatus);
-                    }
-
                     var response = MessageService.PublishSynchronousMessage(fileReceiveRequest, _timeoutMs);
 
                     if (response == null)
@@ -346,7 +345,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     if (!isComplete)
                     {
                         // Timed out
-                        DeleteFile(GetTemporaryFileNameDuringDownload(fileReceiveResponse.ReceiveId));
+                        DeleteFile(GetTemporaryFileNameDuringDownload(fileId));
                         _traceLogger.Log(_tracePoint, "Didn't get file. Timed out getting: " + fileId);
 
                         throw new SkylineErrorException(new Error(TDMReaderErrorCodes.DownloadTimedOut, fileId));
@@ -354,7 +353,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
                     if (!requestStatus.Success)
                     {
-                        DeleteFile(GetTemporaryFileNameDuringDownload(fileReceiveResponse.ReceiveId));
+                        DeleteFile(GetTemporaryFileNameDuringDownload(fileId));
                         _traceLogger.Log(_tracePoint, "didn't get complete notification: " + fileId);
                         throw new SkylineErrorException(new Error(TDMReaderErrorCodes.DownloadFailed, fileId));
                     }

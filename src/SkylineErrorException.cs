@@ -35,7 +35,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
         }
 
-        public SkylineErrorException(string message) : base()
+        public SkylineErrorException(string message) : base(message)
         {
         }
 

@@ -442,7 +442,7 @@ namespace NationalInstruments.Skyline.TDMReader
             };
             try
             {
-                var result = _tdmsProcessing.CreateCalculatedResult(httpData, channelSpecifications.WorkspaceId, HttpAuthentication.Create(request), TdmsProcessing.GetMSnow());
+                var result = _tdmsProcessing.CreateCalculatedResult(httpData, channelSpecifications?.WorkspaceId, HttpAuthentication.Create(request), TdmsProcessing.GetMSnow());
                 request.SendResponse(HttpResponse.Json(HttpStatusCode.OK, result));
             }
 

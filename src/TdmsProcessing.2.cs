@@ -1,5 +1,6 @@
 #define CODE_ANALYSIS
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -503,9 +504,9 @@ namespace NationalInstruments.Skyline.TDMReader
 				var transposed = new object[maxLength];
 				newResult.Data[grouping] = transposed;
 
-				// A new class is compiled for each transposed grouping. Its properties a0, a1 and
+				// A class is compiled once for each list of output names. Its properties a0, a1 and
 				// so on are serialized under the requested output names.
-				Func<object> newInstanceFunc = GenerateCustomClass(outputs);
+				Func<object> newInstanceFunc = _customClasses.GetOrAdd(JsonConvert.SerializeObject(outputs), names => GenerateCustomClass(outputs));
 				List<PropertyInfo> properties = GetPropertiesOfCustomClass(outputItems, newInstanceFunc.Invoke());
 				List<OneChannelDataInternal> channels = GetListOfChannelsInOrder(result, outputItems);
 				newResult.DataDescriptions[grouping] = channels;
@@ -605,6 +606,11 @@ namespace NationalInstruments.Skyline.TDMReader
 
 			return null;
 		}
+
+		/// <summary>
+		/// The compiled classes by their output names as JSON; a compiled assembly is never unloaded.
+		/// </summary>
+		private static readonly ConcurrentDictionary<string, Func<object>> _customClasses = new ConcurrentDictionary<string, Func<object>>();
 
 		private static Func<object> GenerateCustomClass(List<string> objectNames)
 		{

@@ -64,9 +64,8 @@ namespace NationalInstruments.Skyline.TDMReader
 
             // Return a row at a time here, but multiple columns
             int actualStride = groupParameters?.GroupStride ?? 0;
-            // Stride grouping also runs when GroupBy is set, so both kinds of group are added to
-            // the same lists.
-            if (actualStride > 0)
+            // Stride grouping runs only when GroupBy is not set.
+            if (actualStride > 0 && string.IsNullOrEmpty(groupParameters?.GroupBy))
             {
                 MakeGroup(groupingItem, allChannels, grouping, returnedData, hasX, null, actualStride, allChannelsList, allDataReturned, groupParameters?.MaxGroupsToReturn);
             }

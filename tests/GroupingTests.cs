@@ -25,6 +25,15 @@ namespace TDMReader.Tests
         }
 
         [Fact]
+        public void GroupByWithAStride()
+        {
+            var id = _service.WriteFile("groupby.tdms", new TdmsTestFile()
+                .Add("/'G'/'A'", null, new[] { 1.0, 1, 2, 2, 3, 3 }));
+            var (_, body) = _service.Post("QueryData", DecimationTests.Body(id, null, new[] { "A" }, new { groupBy = "y0", groupStride = 1 }));
+            Assert.Equal(new[] { new[] { 1.0, 1 }, new[] { 2.0, 2 }, new[] { 3.0, 3 } }, body["data"].Select(g => DecimationTests.Values(g["y"][0])));
+        }
+
+        [Fact]
         public void TimeChannelFirst()
         {
             var id = _service.WriteFile("timefirst.tdms", new TdmsTestFile()

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using NationalInstruments.Skyline.TDMReader;
 using Xunit;
 
@@ -9,8 +10,9 @@ namespace TDMReader.Tests
         private sealed class Item : IDisposable, IHasKey
         {
             public string Key { get; set; }
-            public bool Disposed { get; private set; }
-            public void Dispose() => Disposed = true;
+            public bool Disposed => DisposeCount > 0;
+            public int DisposeCount { get; private set; }
+            public void Dispose() => DisposeCount++;
         }
 
         [Fact]
@@ -44,6 +46,32 @@ namespace TDMReader.Tests
             Assert.Same(shared.Item, again.Item);
             again.Release();
             shared.Release();
+        }
+
+        /// <summary>
+        /// A release that reached zero waits for the lock, which a constructor holds; meanwhile that
+        /// thread takes the item again and releases it, disposing it. The waiting release must not
+        /// dispose it a second time.
+        /// </summary>
+        [Fact]
+        public void ReleaseRacingAReacquireDisposesOnce()
+        {
+            var item = DictionaryOfRefCountedDisposableItems<Item>.GetOrCreateItem("raced", false, () => new Item { Key = "raced" });
+            var release = new Thread(() => item.Release());
+            DictionaryOfRefCountedDisposableItems<Item>.GetOrCreateItem("holder", true, () =>
+            {
+                release.Start();
+                while ((release.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                {
+                    Thread.Yield();
+                }
+
+                DictionaryOfRefCountedDisposableItems<Item>.GetOrCreateItem("raced", false, () => throw new InvalidOperationException("must be shared")).Release();
+                return new Item { Key = "holder" };
+            }).Release();
+            release.Join();
+
+            Assert.Equal(1, item.Item.DisposeCount);
         }
 
         [Fact]

@@ -139,6 +139,22 @@ namespace TDMReader.Tests
             Assert.Equal(new object[] { 1.0, 3.0, 5.0, 3.0 }, Values(read["data"][0]["y"][0]["numericData"]));
         }
 
+        [Fact]
+        public void QueryDataInRowsCompilesOneClassForTheSameNames()
+        {
+            var request = new { channelSpecifications = new { xyChannels = new[]
+            {
+                new { yChannels = new[] { Channel(_fileUri, "Measured", "Voltage") }, dataWindow = new { outputObjectNames = new[] { "volts" } } },
+            } } };
+            Func<int> compiled = () => AppDomain.CurrentDomain.GetAssemblies().Count(a => a.GetType("Transposed") != null);
+            _service.Post("QueryData", request);
+            var before = compiled();
+            var (status, body) = _service.Post("QueryData", request);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(new object[] { 0.5, 1.5, 2.5, 1.5 }, Values(body["data"][0].Select(row => row["volts"])));
+            Assert.Equal(before, compiled());
+        }
+
         [Theory]
         [InlineData("TDMReaderQueryDataRequest", "{channelSpecifications:{xyChannels:[{yChannels:[{fileId:'ID',groupName:'Measured',channelName:'Voltage'}]}]}}", "returnedXYData.data[0].y[0].numericData[*]", "0.5,1.5,2.5,1.5")]
         [InlineData("TDMReaderQueryUniqueValuesRequest", "{channelSpecifications:[{fileId:'ID',groupName:'Other',channelName:'Count'}],maxNumberOfUniqueValues:10}", "uniqueValues[0].numericData[*]", "1,3")]

@@ -130,7 +130,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
             {
-                return GetNames().GetEnumerator();
+                return GetEnumerator();
             }
         }
 
@@ -264,10 +264,10 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                         return tUsiType.eInt64Usi;
 
                     case "DT_COMPLEX":
-                        return tUsiType.eFloat64Usi;
+                        return tUsiType.eFloat32Usi;
 
                     case "DT_DCOMPLEX":
-                        return tUsiType.eFloat32Usi;
+                        return tUsiType.eFloat64Usi;
 
                     default:
                         return tUsiType.eFloat64Usi;
