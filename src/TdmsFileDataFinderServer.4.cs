@@ -100,12 +100,8 @@ namespace NationalInstruments.Skyline.TDMReader
                 GetNamesAndFilter();
                 return _properties.Keys.ToArray();
             }
-            /// <summary>
-            /// The non-generic enumerator yields name strings, not ITdmProperty objects like the
-            /// generic one.
-            /// </summary>
             System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator(){
-                return GetNames().GetEnumerator();
+                return GetEnumerator();
             }
         }
     }
