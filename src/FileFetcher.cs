@@ -329,7 +329,6 @@ namespace NationalInstruments.Skyline.TDMReader
                     {
                         throw new SkylineErrorException(response.Error);
                     }
-                    var fileReceiveResponse = response.ToFileReceiveResponse();
 
                     bool isComplete; //if true download completed, false if timed out
 
