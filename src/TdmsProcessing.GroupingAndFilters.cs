@@ -161,8 +161,8 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                     else
                     {
-                        var t = new XYDataInternal(grouping) { Y = new List<OneChannelDataInternal>() };
-                        allDataReturned.Add(t);
+                        var groupResult = new XYDataInternal(grouping) { Y = new List<OneChannelDataInternal>() };
+                        allDataReturned.Add(groupResult);
                         var dataReturned = new List<ChannelAndOutput>();
                         var numberOfResultChannels = allChannels.Count;
                         for (int q = 0; q < totalChannels; q++)
@@ -180,21 +180,21 @@ namespace NationalInstruments.Skyline.TDMReader
                                     {
                                         double[] theNewArray = new double[lengthOfGroup];
                                         Array.Copy(currentChannel.DoubleData, firstItemInGroup, theNewArray, 0, lengthOfGroup);
-                                        AddResultChannel(dataReturned, t, theNewArray);
+                                        AddResultChannel(dataReturned, groupResult, theNewArray);
                                     }
 
                                     if (currentChannel.StringData != null)
                                     {
                                         string[] theNewArray = new string[lengthOfGroup];
                                         Array.Copy(currentChannel.StringData, firstItemInGroup, theNewArray, 0, lengthOfGroup);
-                                        AddResultChannel(dataReturned, t, theNewArray);
+                                        AddResultChannel(dataReturned, groupResult, theNewArray);
                                     }
 
                                     if (currentChannel.TimeData != null)
                                     {
                                         tUsiTime[] theNewArray = new tUsiTime[lengthOfGroup];
                                         Array.Copy(currentChannel.TimeData, firstItemInGroup, theNewArray, 0, lengthOfGroup);
-                                        AddResultChannel(dataReturned, t, theNewArray);
+                                        AddResultChannel(dataReturned, groupResult, theNewArray);
                                     }
 
                                     // The copied group takes the data type and undecimated length
@@ -212,8 +212,8 @@ namespace NationalInstruments.Skyline.TDMReader
                         // group.
                         if (hasX)
                         {
-                            t.X = t.Y.Last();
-                            t.Y.RemoveAt(t.Y.Count - 1);
+                            groupResult.X = groupResult.Y.Last();
+                            groupResult.Y.RemoveAt(groupResult.Y.Count - 1);
                         }
                         allChannelsList.Add(dataReturned);
                     }
@@ -273,43 +273,43 @@ namespace NationalInstruments.Skyline.TDMReader
         }
         private static void AddResultChannel(List<ChannelAndOutput> allChannels, XYDataInternal dataReturned, double[] data)
         {
-            var dataOut2 = new OneChannelDataInternal();
-            dataReturned.Y.Add(dataOut2);
+            var outputData = new OneChannelDataInternal();
+            dataReturned.Y.Add(outputData);
 
-            var na2 = new ChannelAndOutput
+            var newChannel = new ChannelAndOutput
             {
                 DoubleData = data,
-                Data = dataOut2,
+                Data = outputData,
                 Channel = new SimulatedTdmsChannel(TdmsDataType.DoubleFloat, data.Length)
             };
-            allChannels.Add(na2);
+            allChannels.Add(newChannel);
         }
         private static void AddResultChannel(List<ChannelAndOutput> allChannels, XYDataInternal dataReturned, tUsiTime[] data)
         {
-            var dataOut2 = new OneChannelDataInternal();
-            dataReturned.Y.Add(dataOut2);
+            var outputData = new OneChannelDataInternal();
+            dataReturned.Y.Add(outputData);
 
-                    var na2 = new ChannelAndOutput
+                    var newChannel = new ChannelAndOutput
             {
                         TimeData = data,
-                Data = dataOut2,
+                Data = outputData,
                 Channel = new SimulatedTdmsChannel(TdmsDataType.DoubleFloat, data.Length)
             };
-            allChannels.Add(na2);
+            allChannels.Add(newChannel);
         }
 
         private static void AddResultChannel(List<ChannelAndOutput> allChannels, XYDataInternal dataReturned, string[] data)
         {
-            var dataOut2 = new OneChannelDataInternal();
-            dataReturned.Y.Add(dataOut2);
+            var outputData = new OneChannelDataInternal();
+            dataReturned.Y.Add(outputData);
 
-            var na2 = new ChannelAndOutput
+            var newChannel = new ChannelAndOutput
             {
                             StringData = data,
-                Data = dataOut2,
+                Data = outputData,
                 Channel = new SimulatedTdmsChannel(TdmsDataType.String, data.Length)
             };
-            allChannels.Add(na2);
+            allChannels.Add(newChannel);
         }
 
         // Ignore Spelling: Undecim
@@ -371,15 +371,15 @@ namespace NationalInstruments.Skyline.TDMReader
                 var indexVector = new bool[channelLength];
                 if (!hasX)
                 {
-                    double[] l = new double[channelLength];
+                    double[] rowIndexes = new double[channelLength];
                     for (int i = 0; i < channelLength; i++)
                     {
-                        l[i] = (double)i + offsetStart;
+                        rowIndexes[i] = (double)i + offsetStart;
                     }
                     returnedData.Data[grouping].X = new OneChannelDataInternal();
                     var newChannel = new ChannelAndOutput
                     {
-                        DoubleData = l,
+                        DoubleData = rowIndexes,
                         Data = returnedData.Data[grouping].X,
                         Channel = new SimulatedTdmsChannel(TdmsDataType.I32, allChannels.First().Channel.DataCount)
                     };
@@ -681,7 +681,7 @@ namespace NationalInstruments.Skyline.TDMReader
         {
             if (!string.IsNullOrEmpty(stringDate))
             {
-                string reversibleDT = GetSafeSubstring(stringDate, 0, 4) +
+                string odsDate = GetSafeSubstring(stringDate, 0, 4) +
                                       GetSafeSubstring(stringDate, 5, 2) +
                                       GetSafeSubstring(stringDate, 8, 2) +
                                       GetSafeSubstring(stringDate, 11, 2) +
@@ -691,13 +691,13 @@ namespace NationalInstruments.Skyline.TDMReader
 
                 s = s.TrimStart('.').TrimEnd('Z');
 
-                reversibleDT += s;
-                var date1 = IFileHelperFactory.FileHelperImpl.GetTime_(reversibleDT);
+                odsDate += s;
+                var usiTime = IFileHelperFactory.FileHelperImpl.GetTime_(odsDate);
 
-                var local1 = DateTime.Parse(stringDate, null, System.Globalization.DateTimeStyles.AdjustToUniversal);
-                var local2 = DateTimeToUsi(local1.ToLocalTime());
-                date1.sec = local2.sec;
-                return date1;
+                var universalTime = DateTime.Parse(stringDate, null, System.Globalization.DateTimeStyles.AdjustToUniversal);
+                var localTime = DateTimeToUsi(universalTime.ToLocalTime());
+                usiTime.sec = localTime.sec;
+                return usiTime;
             }
             else
             {

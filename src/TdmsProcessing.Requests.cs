@@ -115,8 +115,7 @@ namespace NationalInstruments.Skyline.TDMReader
                             // than a channel list.
                             if (!string.IsNullOrEmpty(path) && channels != null)
                             {
-                                string fileId = string.Empty;
-                                fileId = UploadFile(workspaceId, path, name, authentication);
+                                string fileId = UploadFile(workspaceId, path, name, authentication);
                                 foreach (OneChannelSpecifier channel in channels)
                                 {
                                     // Every returned channel refers to the one uploaded file, so
@@ -139,7 +138,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
                             if (!string.IsNullOrEmpty(containingDir))
                             {
-                                System.IO.Directory.Delete(containingDir, recursive: true);
+                                Directory.Delete(containingDir, recursive: true);
                             }
                         }
             });         
@@ -196,7 +195,7 @@ namespace NationalInstruments.Skyline.TDMReader
                         // size. For a 2.5 MiB file this gives packets at offsets 0, 1 MiB and 2
                         // MiB, and the third carries the remaining 0.5 MiB.
                         bool isLastPacket = i + chunkSize >= fileSizeInBytes;
-                        int chunmSize = chunkSize;
+                        int bytesToRead = chunkSize;
 
                         if (!isLastPacket)
                         {
@@ -210,16 +209,16 @@ namespace NationalInstruments.Skyline.TDMReader
                         {
                             // The tail size always fits in an int, because the last packet holds
                             // less than or equal to one chunk (1048576 bytes).
-                            chunmSize = (int)(fileSizeInBytes - i);
+                            bytesToRead = (int)(fileSizeInBytes - i);
                             // A buffer sized exactly to the tail is allocated so the last packet
                             // carries no stale bytes from the previous chunk.
-                            buffer = new byte[chunmSize];
+                            buffer = new byte[bytesToRead];
                         }
 
                         fileStream.Read(
                         array: buffer,
                         offset: 0,
-                        count: chunmSize);
+                        count: bytesToRead);
 
                         if (logThis)
                         {
@@ -265,7 +264,6 @@ namespace NationalInstruments.Skyline.TDMReader
         [SuppressMessage("Globalization", "CA1305:Specify IFormatProvider", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]
         internal string CreateCalculatedResultToFile(TDMReaderQueryDataRequestBody queryDataRequest, HttpAuthentication authentication, string path, List<List<string>> channelNames, AsyncStatusResult status, out List<OneChannelSpecifier> channels, CancellationToken token)
         {
-            string returnValue = string.Empty;
             channels = null;
             ReturnedXYDataInternal returnedData = new ReturnedXYDataInternal();
 
@@ -281,12 +279,12 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 // The grouping index pairs each returned data set with the output names at the
                 // same position. Data sets beyond the supplied names fall back to the defaults.
-                List<string> channelName = channelNames.Count > grouping ? channelNames[grouping] : null;
+                List<string> outputNames = channelNames.Count > grouping ? channelNames[grouping] : null;
                 string name = "result";
-                int count = ChannelCountFromOptionalList<string>(channelName);
+                int count = ChannelCountFromOptionalList<string>(outputNames);
                 if (count > _createCalculatedResultChannelNameIndex)
                 {
-                    name = channelName[_createCalculatedResultChannelNameIndex];
+                    name = outputNames[_createCalculatedResultChannelNameIndex];
                 }
 
                 OneChannelSpecifier oneChannel = new OneChannelSpecifier()
@@ -298,7 +296,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
                 if (count > _createCalculatedResultGroupNameIndex)
                 {
-                    string groupName = channelName[_createCalculatedResultGroupNameIndex];
+                    string groupName = outputNames[_createCalculatedResultGroupNameIndex];
                     if (!string.IsNullOrEmpty(groupName))
                     {
                         oneChannel.GroupName = groupName;
@@ -388,9 +386,9 @@ namespace NationalInstruments.Skyline.TDMReader
             RefCountedUtilities.ManageRefCountedFiles((List<IUnknown> refCountedItems) =>
             {
                 this.TraceLogger.Log(_tracePoint, "GetAndOpenTdmsFile refcounteditems:" + (refCountedItems == null).ToString() + ", " + fileId);
-                bool useCaching = true;
+                bool openUniqueItem = true;
 
-                OpenedTdmsFile openedFile = this.ResolveFile(refCountedItems, fileId, string.Empty, authentication, useCaching);
+                OpenedTdmsFile openedFile = this.ResolveFile(refCountedItems, fileId, string.Empty, authentication, openUniqueItem);
                 this.TraceLogger.Log(_tracePoint, "GetAndOpenTdmsFile:" + fileId);
                 ITdmChannelGroupCollection groupNames = openedFile.File.GetChannelGroups();
 
@@ -769,17 +767,17 @@ namespace NationalInstruments.Skyline.TDMReader
                         {
                             ChannelSpecifierInternal newChannel = new ChannelSpecifierInternal(channel, tdmsCacheFile);
                             ITdmChannel cachedChannel = this._service.ResolveChannel(refCountedFiles, newChannel, authentication);
-                            var multiData = new TdmsProcessing.CachingChannelData();
-                            multiData.FileLoadedFromLocalCache = true;
+                            var cachedChannelData = new TdmsProcessing.CachingChannelData();
+                            cachedChannelData.FileLoadedFromLocalCache = true;
                             // The cached file stores the original data type as a numeric property,
                             // and it is converted back to the enum here.
-                            multiData.OriginalDataTypeIfLoaded = (TdmsDataType)(int)cachedChannel.GetProperty("CachedDataType").GetValue<double>();
-                            multiData.ChannelLengthIfLoaded = cachedChannel.DataCount;
-                            multiData.CachedBulkData = cachedChannel;
+                            cachedChannelData.OriginalDataTypeIfLoaded = (TdmsDataType)(int)cachedChannel.GetProperty("CachedDataType").GetValue<double>();
+                            cachedChannelData.ChannelLengthIfLoaded = cachedChannel.DataCount;
+                            cachedChannelData.CachedBulkData = cachedChannel;
 
                             this.TraceLogger.Log(this._tracePoint, "Used local data finder cached file: " + tdmsCacheFile);
 
-                            cachingData = multiData;
+                            cachingData = cachedChannelData;
 
                             // The original channel is returned even on a cache hit. The cached
                             // data travels in cachingData.CachedBulkData.
@@ -804,9 +802,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
             private static bool UseWaveformProperties(DataWindow window)
             {
-                bool returnValue = false;
-                returnValue = window?.UseWaveformProperties ?? false;
-                return returnValue;
+                return window?.UseWaveformProperties ?? false;
             }
 
             [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "I want protection against exceptions. We fall through and handle things correctly.")]

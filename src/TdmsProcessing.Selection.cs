@@ -425,8 +425,8 @@ namespace NationalInstruments.Skyline.TDMReader
 			{
 				// Only the request groupings are scanned. Extra data appended after groupingsCount
 				// is not checked for errors.
-				IList<SkylineException> perXythingExceptions = finalResult.Data[i]?.Exceptions;
-				if (perXythingExceptions != null && perXythingExceptions.Any())
+				IList<SkylineException> groupingExceptions = finalResult.Data[i]?.Exceptions;
+				if (groupingExceptions != null && groupingExceptions.Any())
 				{
 					if (exception == null)
 					{
@@ -437,12 +437,12 @@ namespace NationalInstruments.Skyline.TDMReader
 						exception.Message = SkylineErrorCodes.OneOrMoreErrorsOccurred.Message;
 						exception.InnerErrors = new List<XYDataError>();
 					}
-					foreach (SkylineException perXythingException in perXythingExceptions)
+					foreach (SkylineException groupingException in groupingExceptions)
 					{
 						var innerException = new XYDataError();
-						innerException.Name = perXythingException.Error.Name;
-						innerException.Message = perXythingException.Error.Code.Message;
-						innerException.Code = perXythingException.Error.Code.NumericCode;
+						innerException.Name = groupingException.Error.Name;
+						innerException.Message = groupingException.Error.Code.Message;
+						innerException.Code = groupingException.Error.Code.NumericCode;
 						innerException.Group = i;
 						exception.InnerErrors.Add(innerException);
 					}
@@ -512,16 +512,16 @@ namespace NationalInstruments.Skyline.TDMReader
 				newResult.DataDescriptions[grouping] = channels;
 				Func<int, int, object> getItemFromChannel = (outputIndex, x) => GetItemFromChannel(channels, outputIndex, x);
 
-				for (int outputIndex2 = 0; outputIndex2 < maxLength; outputIndex2++)
+				for (int rowIndex = 0; rowIndex < maxLength; rowIndex++)
 				{
 					object newTransposedInstance = newInstanceFunc.Invoke();
-					transposed[outputIndex2] = newTransposedInstance;
-					for (int xIndex = 0; xIndex < outputItems; xIndex++)
+					transposed[rowIndex] = newTransposedInstance;
+					for (int columnIndex = 0; columnIndex < outputItems; columnIndex++)
 					{
-						object dataItem = getItemFromChannel(xIndex, outputIndex2);
+						object dataItem = getItemFromChannel(columnIndex, rowIndex);
 						if (dataItem != null)
 						{
-							properties[xIndex].SetValue(newTransposedInstance, dataItem);
+							properties[columnIndex].SetValue(newTransposedInstance, dataItem);
 						}
 					}
 				}
@@ -567,14 +567,14 @@ namespace NationalInstruments.Skyline.TDMReader
 
 		private static List<PropertyInfo> GetPropertiesOfCustomClass(int outputItems, object resultInstance)
 		{
-			var yInformations = new List<PropertyInfo>();
+			var properties = new List<PropertyInfo>();
 			for (int i = 0; i < outputItems; i++)
 			{
 				PropertyInfo property = resultInstance.GetType().GetProperty(CustomGeneratedPropertyNameFromIndex(i));
-				yInformations.Add(property);
+				properties.Add(property);
 			}
 
-			return yInformations;
+			return properties;
 		}
 
 		private static List<OneChannelDataInternal> GetListOfChannelsInOrder(XYDataInternal result, int outputItems)

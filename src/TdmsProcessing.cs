@@ -210,13 +210,13 @@ namespace NationalInstruments.Skyline.TDMReader
             return null;
         }
 
-        private static void CheckIfConfigSettingTrueDefaultTrue(Dictionary<string, string> section, string config, System.Action act)
+        private static void CheckIfConfigSettingTrueDefaultTrue(Dictionary<string, string> section, string config, Action act)
         {
             CheckIfConfigSettingTrueDefaultTrue(section, config, true, act);
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Globalization", "CA1305:Specify IFormatProvider", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]
-        private static void CheckIfConfigSettingTrueDefaultTrue(Dictionary<string, string> section, string config, bool defaultValue, System.Action act)
+        private static void CheckIfConfigSettingTrueDefaultTrue(Dictionary<string, string> section, string config, bool defaultValue, Action act)
         {
             // The setting's value, or the given default as text, is compared with "True" without
             // regard to case. Any other value, including a malformed one, leaves the flag
@@ -227,7 +227,7 @@ namespace NationalInstruments.Skyline.TDMReader
             }
         }
 
-        private static void CheckIfConfigSettingTrueDefaultFalse(Dictionary<string, string> section, string config, System.Action act)
+        private static void CheckIfConfigSettingTrueDefaultFalse(Dictionary<string, string> section, string config, Action act)
         {
             CheckIfConfigSettingTrueDefaultTrue(section, config, false, act);
         }
@@ -346,9 +346,9 @@ namespace NationalInstruments.Skyline.TDMReader
             RefCountedUtilities.ManageRefCountedFiles(refCountedFilesList =>
             {
                 // Retrieves the file and caches the file if it isn't already cached.
-                var trueForBackground = true;
+                var openUniqueItem = true;
 
-                OpenedTdmsFile opened = ResolveFile(refCountedFilesList, fileId, fileName, authentication, trueForBackground);
+                OpenedTdmsFile opened = ResolveFile(refCountedFilesList, fileId, fileName, authentication, openUniqueItem);
                 // A null request value means channel length is not calculated.
                 opened.File.CalculateChannelLength = calculateChannelLength ?? false;
 
@@ -357,7 +357,7 @@ namespace NationalInstruments.Skyline.TDMReader
                 fileInfo.Properties = ReadProperties(opened.File.GetProperties(), 0, -1);
                 // The offset is the local zone's base offset, so daylight saving time is not
                 // included. For example, a server on UTC-6 reports -6 all year.
-                fileInfo.TimeUtcOffsetHours = System.TimeZoneInfo.Local.BaseUtcOffset.TotalHours;
+                fileInfo.TimeUtcOffsetHours = TimeZoneInfo.Local.BaseUtcOffset.TotalHours;
 
                 // A channel filter with no group name asks only for file-level properties, so
                 // groups are skipped entirely.
