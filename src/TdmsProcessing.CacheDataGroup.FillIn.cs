@@ -38,10 +38,10 @@ namespace NationalInstruments.Skyline.TDMReader
                     var channels = 0;
                     var totalPoints = 0;
                     var group = finalResult.Data[grouping];
-                    if (@group.X != null)
+                    if (group.X != null)
                     {
                         channels++;
-                        totalPoints += @group.X.NumericData.Length;
+                        totalPoints += group.X.NumericData.Length;
                     }
                     foreach (var yItem in group.Y)
                     {
@@ -54,9 +54,9 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                     return true;
                 }
-                catch (Exception x)
+                catch (Exception ex)
                 {
-                    TraceLogger.Log(_tracePoint, "exception fetching: " + hash + ", e: " + x.ToString());
+                    TraceLogger.Log(_tracePoint, "exception fetching: " + hash + ", e: " + ex.ToString());
                 }
                 return false;
             }
@@ -111,21 +111,21 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                     else
                     {
-                        var belowProperties = new List<List<KeyValuePair<string, object>>>();
-                        var innerList = new List<KeyValuePair<string, object>>();
-                        belowProperties.Add(innerList);
+                        var perChannelProperties = new List<List<KeyValuePair<string, object>>>();
+                        var channelProperties = new List<KeyValuePair<string, object>>();
+                        perChannelProperties.Add(channelProperties);
                         // The original TDMS data type is stored as a property, so that a later
                         // load from the cache can restore it.
-                        innerList.Add(new KeyValuePair<string, object>("CachedDataType", (double) channel.Channel.TdmsDataType));
+                        channelProperties.Add(new KeyValuePair<string, object>("CachedDataType", (double) channel.Channel.TdmsDataType));
                         // cache the results if needed...
-                        var innerList2 = new List<ChannelAndOutput> {channel};
-                        var s = new List<ChannelAndOutput>(innerList2);
+                        var channelList = new List<ChannelAndOutput> {channel};
+                        var channelsToWrite = new List<ChannelAndOutput>(channelList);
                         WriteToTempFileThenIntoCache(cacheChannelData.Hash, cacheChannelData.CachePath, _fileFetcher, _traceLogger, _tracePoint,
                             tempPath =>
                             {
                                 // Each cached file holds exactly one channel under fixed group and
                                 // channel names.
-                                WriteToNewTdmsFile(null, s, tempPath, "Group0", index => "Channel0", belowProperties, null);
+                                WriteToNewTdmsFile(null, channelsToWrite, tempPath, "Group0", index => "Channel0", perChannelProperties, null);
                             });
                     }
                 }
@@ -234,15 +234,15 @@ namespace NationalInstruments.Skyline.TDMReader
                                 if (subset.HasOffset)
                                 {
                                     // shift over only the piece we want...
-                                    var circularDoubleData = new double[subset.Count];
+                                    var subsetDoubleData = new double[subset.Count];
                                     for (var i = 0; i < subset.Count; i++)
                                     {
                                         // This copies the window [OffsetStart, OffsetStart +
                                         // Count) to the front. For example, with OffsetStart = 100
                                         // and Count = 50, elements 100..149 become 0..49.
-                                        circularDoubleData[i] = channel.DoubleData[i + subset.OffsetStart];
+                                        subsetDoubleData[i] = channel.DoubleData[i + subset.OffsetStart];
                                     }
-                                    channel.DoubleData = circularDoubleData;
+                                    channel.DoubleData = subsetDoubleData;
                                 }
                                 else
                                 {
@@ -360,8 +360,8 @@ namespace NationalInstruments.Skyline.TDMReader
             /// </summary>
             private static void UseWaveformProperties(XYDataInternal groupingOutput, List<ChannelAndOutput> allChannels, ref bool hasX, ref bool xFilledInAlready)
             {
-                var firstProperties = allChannels.First().Channel;
-                var properties = firstProperties.GetProperties();
+                var firstChannel = allChannels.First().Channel;
+                var properties = firstChannel.GetProperties();
                 tUsiTime? wf_start_time = null;
                 double wf_increment;
                 var wf_start_offset = 0.0;
@@ -390,15 +390,15 @@ namespace NationalInstruments.Skyline.TDMReader
                         if (wf_start_offset == 0.0 && hasStartTime)
                         {
                             // convert to absolute time...
-                            var dataTime = new tUsiTime[firstProperties.DataCount];
+                            var dataTime = new tUsiTime[firstChannel.DataCount];
                             // The array is filled after it is attached to the synthetic channel.
                             // This works because the same array instance is written to in place.
-                            var tmp = CreateSyntheticX(allChannels, groupingOutput, dataTime, null, Tdms.TdmsDataType.TimeStamp);
-                            tmp.Channel = new SimulatedTdmsChannel(Tdms.TdmsDataType.TimeStamp, firstProperties.DataCount);
+                            var xChannel = CreateSyntheticX(allChannels, groupingOutput, dataTime, null, Tdms.TdmsDataType.TimeStamp);
+                            xChannel.Channel = new SimulatedTdmsChannel(Tdms.TdmsDataType.TimeStamp, firstChannel.DataCount);
 
                             Debug.Assert(wf_start_time != null, "wf_start_time != null");
                             // convert time properties in XYDataInternal
-                            for (var i = 0; i < firstProperties.DataCount; i++)
+                            for (var i = 0; i < firstChannel.DataCount; i++)
                             {
                                 // Each point adds increment*i seconds to the start time. For
                                 // example, a start of T with increment 0.001 puts point 5 at T +
@@ -409,12 +409,12 @@ namespace NationalInstruments.Skyline.TDMReader
                         else
                         {
                             // number series
-                            var data = new double[firstProperties.DataCount];
-                            var tmp = CreateSyntheticX(allChannels, groupingOutput, null, data, Tdms.TdmsDataType.DoubleFloat);
-                            tmp.Channel = new SimulatedTdmsChannel(Tdms.TdmsDataType.DoubleFloat, firstProperties.DataCount);
+                            var data = new double[firstChannel.DataCount];
+                            var xChannel = CreateSyntheticX(allChannels, groupingOutput, null, data, Tdms.TdmsDataType.DoubleFloat);
+                            xChannel.Channel = new SimulatedTdmsChannel(Tdms.TdmsDataType.DoubleFloat, firstChannel.DataCount);
 
                             var seconds = wf_start_offset;
-                            for (var i = 0; i < firstProperties.DataCount; i++)
+                            for (var i = 0; i < firstChannel.DataCount; i++)
                             {
                                 // With an offset of 2.0 and an increment of 0.5, the values run
                                 // 2.0, 2.5, 3.0 and so on.
@@ -517,7 +517,7 @@ namespace NationalInstruments.Skyline.TDMReader
             }
 
             [System.Diagnostics.CodeAnalysis.SuppressMessage("Globalization", "CA1305:Specify IFormatProvider", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]
-            private SortChannel[] ParseSortString(string sort, XYChannels groupingItem, List<ChannelAndOutput> allChannels, long channelLength, bool hasX, int originalYChannels, int sortChannels)
+            private SortChannel[] ParseSortString(string sort, XYChannels groupingItem, List<ChannelAndOutput> allChannels, long channelLength, bool hasX, int originalYChannels, int sortChannelCount)
             {
                 SortChannel[] sortData = null;
                 {
@@ -574,8 +574,8 @@ namespace NationalInstruments.Skyline.TDMReader
                                 // Sort-channel numbers are relative to the first sort channel, which
                                 // comes last in Ychannels. For example, with 3 Y, group or filter
                                 // channels before 2 sort channels, "s1" maps to index 4.
-                                var index = Convert.ToInt32(str.Substring(1)) + groupingItem.Ychannels.Count - sortChannels;
-                                if (index >= groupingItem.Ychannels.Count - sortChannels && index < groupingItem.Ychannels.Count)
+                                var index = Convert.ToInt32(str.Substring(1)) + groupingItem.Ychannels.Count - sortChannelCount;
+                                if (index >= groupingItem.Ychannels.Count - sortChannelCount && index < groupingItem.Ychannels.Count)
                                 {
                                     channelIndex = index;
                                 }

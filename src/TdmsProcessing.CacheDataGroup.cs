@@ -47,7 +47,7 @@ namespace NationalInstruments.Skyline.TDMReader
                     xAndOutput = allChannels.Last();
 
                     // Are the channels different lengths?
-                    var thisChannelHasDifferentLength = false;
+                    var anyChannelHasDifferentLength = false;
                     // The x channel length is the reference. Every channel is cut to the shortest
                     // length so that x and y stay paired, and the result is flagged as lossy.
                     var firstLength = GetChannelCount(xAndOutput);
@@ -58,11 +58,11 @@ namespace NationalInstruments.Skyline.TDMReader
                         minLength = Math.Min(minLength, thisChannelLength);
                         if (firstLength != thisChannelLength)
                         {
-                            thisChannelHasDifferentLength = true;
+                            anyChannelHasDifferentLength = true;
                         }
                     }
 
-                    if (thisChannelHasDifferentLength)
+                    if (anyChannelHasDifferentLength)
                     {
                         groupingOutput.AddException(new MessageBus.SkylineException(
                             new MessageBus.Error(TDMReaderErrorCodes.XAndYDifferentLengths)));
@@ -113,17 +113,17 @@ namespace NationalInstruments.Skyline.TDMReader
                             // y channels are every entry except the trailing x channel.
                             yChannels = allChannels
                                 .Take(numChannels - (hasX ? 1 : 0))
-                                .Select(x => x.DoubleData).ToList();
+                                .Select(channel => channel.DoubleData).ToList();
 
                             // For each remaining y position, this holds how many all-null channels
                             // came before it, so that decimated results can be mapped back to
                             // allChannels. Example: if channel 1 is all null, position 1 maps to
                             // allChannels[2].
-                            var timestampsalreadyDecimatedByIndex = new int[allChannels.Count];
+                            var allNullChannelsBefore = new int[allChannels.Count];
                             var offset = 0;
 
                             var constTypeString = TdmsDataTypeToString(Tdms.TdmsDataType.String);
-                            var wasAnAllNullStringChannel = new List<int>();
+                            var allNullChannelIndices = new List<int>();
                             if (decimateX)
                             {
                                 // If we are not doing an index window, then these null lists
@@ -135,18 +135,18 @@ namespace NationalInstruments.Skyline.TDMReader
                                         allChannels[i].DoubleData == null ||
                                         !(allChannels[i].DoubleData.Any());
 
-                                    timestampsalreadyDecimatedByIndex[i - offset] = offset;
+                                    allNullChannelsBefore[i - offset] = offset;
                                     if (thisChannelIsAllNull)
                                     {
                                         offset++;
-                                        wasAnAllNullStringChannel.Add(i);
+                                        allNullChannelIndices.Add(i);
                                     }
                                 }
 
                                 // The indices are removed from highest to lowest so that the
                                 // earlier indices stay valid.
-                                wasAnAllNullStringChannel.Reverse();
-                                foreach (var channelToRemove in wasAnAllNullStringChannel)
+                                allNullChannelIndices.Reverse();
+                                foreach (var channelToRemove in allNullChannelIndices)
                                 {
                                     yChannels.RemoveAt(channelToRemove);
                                 }
@@ -185,7 +185,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
                                 for (var i = 0; i < yChannels.Count; i++)
                                 {
-                                    var decimatedIndex = i + timestampsalreadyDecimatedByIndex[i];
+                                    var decimatedIndex = i + allNullChannelsBefore[i];
 
                                     // Only do the y decimation for the string lists if we are not doing
                                     // index windowing.
@@ -492,16 +492,16 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                 }
 
-                var minLong = GetNonNullMinValue(windowParameter.Xmin) - xIndexOffset;
-                var maxLong = GetNonNullMaxValue(windowParameter.Xmax) - xIndexOffset;
-                if (maxLong == double.MaxValue && minLong == double.MinValue)
+                var relativeMin = GetNonNullMinValue(windowParameter.Xmin) - xIndexOffset;
+                var relativeMax = GetNonNullMaxValue(windowParameter.Xmax) - xIndexOffset;
+                if (relativeMax == double.MaxValue && relativeMin == double.MinValue)
                 {
                     return false;
                 }
 
-                if (maxLong > Int32.MaxValue)
+                if (relativeMax > Int32.MaxValue)
                 {
-                    if (minLong < 0)
+                    if (relativeMin < 0)
                     {
                         return false;
                     }
@@ -510,20 +510,20 @@ namespace NationalInstruments.Skyline.TDMReader
                 }
                 else
                 {
-                    xMax = Math.Max(0, (int) Math.Ceiling(maxLong));
+                    xMax = Math.Max(0, (int) Math.Ceiling(relativeMax));
                 }
 
-                if (minLong < 0)
+                if (relativeMin < 0)
                 {
                     xMin = 0;
                 }
-                else if (minLong > Int32.MaxValue)
+                else if (relativeMin > Int32.MaxValue)
                 {
                     xMin = Int32.MaxValue;
                 }
                 else
                 {
-                    xMin = Math.Max(0, (int) Math.Ceiling(minLong));
+                    xMin = Math.Max(0, (int) Math.Ceiling(relativeMin));
                 }
 
                 return true;
@@ -781,21 +781,21 @@ namespace NationalInstruments.Skyline.TDMReader
                                 }
                                 else
                                 {
-                                    for (var channelRange = 0;
-                                        channelRange < yChannels.Count;
-                                        channelRange++)
+                                    for (var channelIndex = 0;
+                                        channelIndex < yChannels.Count;
+                                        channelIndex++)
                                     {
                                         if (addStart)
                                         {
                                             decimationResult
-                                                    .DecimatedPoints[channelRange][minIndex - 1] =
+                                                    .DecimatedPoints[channelIndex][minIndex - 1] =
                                                 true;
                                         }
 
                                         if (addEnd)
                                         {
                                             decimationResult
-                                                    .DecimatedPoints[channelRange][
+                                                    .DecimatedPoints[channelIndex][
                                                         maxIndexExclusive] =
                                                 true;
                                         }

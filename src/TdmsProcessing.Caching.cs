@@ -72,14 +72,14 @@ namespace NationalInstruments.Skyline.TDMReader
                         InnerErrors = perGroupEntries,
                         Args = new List<string>(),
                     };
-                    foreach (XYDataError error2 in Error.InnerErrors)
+                    foreach (XYDataError innerError in Error.InnerErrors)
                     {
                         perGroupEntries.Add(new PerGroupErrorEntry()
                         {
-                            Name = error2.Name,
-                            Code = error2.Code,
-                            Message = error2.Message,
-                            Group = error2.Group ?? 0,
+                            Name = innerError.Name,
+                            Code = innerError.Code,
+                            Message = innerError.Message,
+                            Group = innerError.Group ?? 0,
                             Args = new List<string>(),
                         });
                     }
@@ -257,50 +257,50 @@ namespace NationalInstruments.Skyline.TDMReader
 
                     List<TdmsChannel> channels = new List<TdmsChannel>();
                     int index = 0;
-                    foreach (ChannelAndOutput x in channelData)
+                    foreach (ChannelAndOutput channelAndOutput in channelData)
                     {
                         TdmsChannel newChannel = null;
                         bool foundData = false;
                         // Per channel the first non-empty source wins, in this order: TimeData,
                         // then StringData, then the inner data's strings (time or text depending
                         // on its DataType), then DoubleData, then inner NumericData.
-                        bool hasDoubleData = x.DoubleData?.Any() == true;
+                        bool hasDoubleData = channelAndOutput.DoubleData?.Any() == true;
                         // Creates the channel with the next name from channelName(index), so names
                         // follow positions in channelData.
-                        Action<TdmsDataType> doubleType = (type) =>
+                        Action<TdmsDataType> addChannel = (type) =>
                         {
                             newChannel = new TdmsChannel(channelName(index), type);
                             group.AddChannel(newChannel);
                             channels.Add(newChannel);
                         };
 
-                        if (x.TimeData?.Any() == true)
+                        if (channelAndOutput.TimeData?.Any() == true)
                         {
-                            PrecisionDateTime[] times = new PrecisionDateTime[x.TimeData.Length];
-                            for (int t = 0; t < x.TimeData.Length; t++)
+                            PrecisionDateTime[] times = new PrecisionDateTime[channelAndOutput.TimeData.Length];
+                            for (int t = 0; t < channelAndOutput.TimeData.Length; t++)
                             {
-                                var time = x.TimeData[t];
+                                var time = channelAndOutput.TimeData[t];
                                 // Times are converted with a Local kind on write.
                                 times[t] = PrecisionDateTime.FromLabViewTime(time.sec, time.fraction, DateTimeKind.Local);
                             }
-                            doubleType(TdmsDataType.TimeStamp);
+                            addChannel(TdmsDataType.TimeStamp);
                             newChannel.AppendData(times);
                             foundData = true;
                         }
 
-                        if (!foundData && x.StringData?.Any() == true)
+                        if (!foundData && channelAndOutput.StringData?.Any() == true)
                         {
-                            doubleType(TdmsDataType.String);
-                            newChannel.AppendData(x.StringData);
+                            addChannel(TdmsDataType.String);
+                            newChannel.AppendData(channelAndOutput.StringData);
                             foundData = true;
                         }
 
                         if(!foundData)
                         {
-                            var innerData = x.Data?.StringData;
+                            var innerData = channelAndOutput.Data?.StringData;
                             if (innerData?.Any() == true)
                             {
-                                if (string.Equals(x.Data.DataType, (TdmsDataType.TimeStamp).ToString(), StringComparison.Ordinal))
+                                if (string.Equals(channelAndOutput.Data.DataType, (TdmsDataType.TimeStamp).ToString(), StringComparison.Ordinal))
                                 {
                                     PrecisionDateTime[] times = new PrecisionDateTime[innerData.Length];
                                     for (int t = 0; t < innerData.Length; t++)
@@ -308,12 +308,12 @@ namespace NationalInstruments.Skyline.TDMReader
                                         var time = IFileHelperFactory.FileHelperImpl.GetTime_(innerData[t]);
                                         times[t] = PrecisionDateTime.FromLabViewTime(time.sec, time.fraction, DateTimeKind.Local);
                                     }
-                                    doubleType(TdmsDataType.TimeStamp);
+                                    addChannel(TdmsDataType.TimeStamp);
                                     newChannel.AppendData(times);
                                 }
                                 else
                                 {
-                                    doubleType(TdmsDataType.String);
+                                    addChannel(TdmsDataType.String);
                                     newChannel.AppendData(innerData);
                                 }
                                 foundData = true;
@@ -325,17 +325,17 @@ namespace NationalInstruments.Skyline.TDMReader
                             // A double channel is added even when no data is found, which keeps
                             // channel positions aligned with channel names. Properties are skipped
                             // in that case.
-                            doubleType(TdmsDataType.DoubleFloat);
+                            addChannel(TdmsDataType.DoubleFloat);
                             if (hasDoubleData)
                             {
-                                newChannel.AppendData(x.DoubleData);
+                                newChannel.AppendData(channelAndOutput.DoubleData);
                                 foundData = true;
                             }
                             else
                             {
-                                if (x.Data?.NumericData?.Any() == true)
+                                if (channelAndOutput.Data?.NumericData?.Any() == true)
                                 {
-                                    newChannel.AppendData(x.Data.NumericData.ToArray());
+                                    newChannel.AppendData(channelAndOutput.Data.NumericData.ToArray());
                                     foundData = true;
                                 }
                             }
@@ -806,7 +806,7 @@ namespace NationalInstruments.Skyline.TDMReader
             /// </summary>
             private void AddOnePointOutsideWindow(int? decimateX)
             {
-                int remCountAsWeWantToReturn = Count;
+                int originalCount = Count;
                 if (Count == 0)
                 {
                     SetEmpty();
@@ -820,14 +820,14 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                     // Max can grow only up to the full count that was recorded before any
                     // trimming.
-                    if (Max < remCountAsWeWantToReturn) // arithmethic comparison because max is count at this point
+                    if (Max < originalCount) // arithmethic comparison because max is count at this point
                     {
                         Max++;
                     }
                 }
 
                 Count = Max - OffsetStart;
-                HasOffset = Count != remCountAsWeWantToReturn && Count > 0;
+                HasOffset = Count != originalCount && Count > 0;
             }
 
             /// <summary>

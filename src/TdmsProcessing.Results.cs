@@ -149,7 +149,7 @@ namespace NationalInstruments.Skyline.TDMReader
             /// Exceptions
             /// </summary>
             [JsonIgnore]
-            public System.Collections.Generic.IList<SkylineException> Exceptions
+            public IList<SkylineException> Exceptions
             {
                 // Exposes the live list rather than a copy, so changes made through it show up
                 // here.
@@ -253,7 +253,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 // The arrays become new lists, so later changes to NumericData or StringData do
                 // not reach the converted object; a null array stays null.
-                var channelData = new OneChannelData
+                return new OneChannelData
                 {
                     DataType = DataType,
                     NumericData = NumericData?.ToList(),
@@ -262,7 +262,6 @@ namespace NationalInstruments.Skyline.TDMReader
                     UndecimatedLength = UndecimatedLength,
                     LossyDecimation = LossyDecimation
                 };
-                return channelData;
             }
         }
 
