@@ -99,11 +99,11 @@ namespace NationalInstruments.Skyline.TDMReader
 
         private class PropertyCollection : ITdmPropertyCollection
         {
-            private readonly NationalInstruments.Tdms.TdmsPropertyCollection o;
+            private readonly NationalInstruments.Tdms.TdmsPropertyCollection properties;
 
-            public PropertyCollection(NationalInstruments.Tdms.TdmsPropertyCollection o)
+            public PropertyCollection(NationalInstruments.Tdms.TdmsPropertyCollection properties)
             {
-                this.o = o;
+                this.properties = properties;
             }
 
             public ITdmProperty this[string name]
@@ -118,12 +118,12 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 // Unlike enumeration, this wrapper reads the value from the underlying property on
                 // each access. It does not read it once here.
-                get { return new Property(o[index]); }
+                get { return new Property(properties[index]); }
             }
 
             public int Count
             {
-                get { return o.Count; }
+                get { return properties.Count; }
             }
 
             public bool Contains(string name)
@@ -135,7 +135,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 // Each enumeration calls GetValue on every property. Name lookups, Contains and
                 // GetNames pay this cost in full.
-                return o.Select(x => (ITdmProperty) new TdmProperty(x.Name, ToUsiTime(x.GetValue()), x.TdmsDataType)).GetEnumerator();
+                return properties.Select(x => (ITdmProperty) new TdmProperty(x.Name, ToUsiTime(x.GetValue()), x.TdmsDataType)).GetEnumerator();
             }
 
             public string[] GetNames()

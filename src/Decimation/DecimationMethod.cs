@@ -105,9 +105,9 @@ namespace NationalInstruments.Skyline.TDMReader.Decimation
             var xRegion = GetXRegion(x, len, constraints);
             if (xRegion.Length <= 0)
             {
-                var result2 = new DecimationResult() { Decimated = true };
-                result2.AllocateDecimatedPoints(channels, 0);
-                return result2;
+                var emptyResult = new DecimationResult() { Decimated = true };
+                emptyResult.AllocateDecimatedPoints(channels, 0);
+                return emptyResult;
             }
 
             // For example, 4 points × 500 bins gives 2000. A region no larger than that is drawn
@@ -1016,7 +1016,7 @@ public class ConstraintInternal
 
                 foreach (var channel in channels)
                 {
-                    var lastY = double.MinValue;
+                    var firstY = double.MinValue;
                     for (var i = startIndex; i < endIndex; ++i)
                     {
                         var y = channel[i];
@@ -1040,7 +1040,7 @@ public class ConstraintInternal
                                     // The spacing holds if the step repeats or the value lies on
                                     // the line from the first sample. Once it fails, foundNaN
                                     // stays set and no delta is reported.
-                                    foundNaN = lastD != newD && y != lastY + lastD * (i - startIndex);
+                                    foundNaN = lastD != newD && y != firstY + lastD * (i - startIndex);
                                 }
                                 else
                                 {
@@ -1049,7 +1049,7 @@ public class ConstraintInternal
                             }
                             else
                             {
-                                lastY = y;
+                                firstY = y;
                             }
                             lastXVal = y;
                         }
@@ -1144,15 +1144,13 @@ public class ConstraintInternal
             {
                 // Clamps before any cast to int, because out-of-range doubles don't convert
                 // meaningfully.
-                var result = Math.Max(Math.Min(intAsDouble, int.MaxValue), int.MinValue);
-                return result;
+                return Math.Max(Math.Min(intAsDouble, int.MaxValue), int.MinValue);
             }
 
             private int FindIndex(int len, double limit, Func<double, int> floorOrCeiling)
             {
                 var estimate = floorOrCeiling((limit - X0) / Dx);
-                var result = Math.Min(len, Math.Max(0, estimate));
-                return result;
+                return Math.Min(len, Math.Max(0, estimate));
             }
         }
 
@@ -1238,15 +1236,15 @@ public class ConstraintInternal
 
             var xTicks = Ticks.Create(constraints.X);
             var yTicks = Ticks.Create(constraints.Y);
-            var buffer2 = new PointsBuffer(len, channels);
+            var pointsBuffer = new PointsBuffer(len, channels);
             var flags = new MapPointFlags(constraints.Y.Constraint.Bins);
 
             for (var ch = 0; ch < channels; ch++)
             {
-                RangeMapPointSingleChannel(x, y[ch], ch, xRegion.Min, xRegion.MaxExclusive, xTicks, yTicks, flags, buffer2, constraints);
+                RangeMapPointSingleChannel(x, y[ch], ch, xRegion.Min, xRegion.MaxExclusive, xTicks, yTicks, flags, pointsBuffer, constraints);
             }
 
-            return buffer2.GetData(constraints, xRegion, x, y);
+            return pointsBuffer.GetData(constraints, xRegion, x, y);
 
 
         }

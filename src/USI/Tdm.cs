@@ -116,20 +116,20 @@ namespace NationalInstruments.Skyline.TDMReader.USI
         /// <param name="target">The target object where the pointer was assigned.</param>
         private static void ArrayToObject_<T>(IntPtr array, uint size, ref object target)
         {
-            T[] Uid_Out = new T[size];
+            T[] values = new T[size];
             Int64 ip = array.ToInt64();
 
             if (typeof(T) == typeof(float))
             {
-                target = Uid_Out;
-                Marshal.Copy(array, (float[])(object)Uid_Out, 0, (int)size);
+                target = values;
+                Marshal.Copy(array, (float[])(object)values, 0, (int)size);
                 return;
             }
 
             if (typeof(T) == typeof(double))
             {
-                target = Uid_Out;
-                Marshal.Copy(array, (double[])(object)Uid_Out, 0, (int)size);
+                target = values;
+                Marshal.Copy(array, (double[])(object)values, 0, (int)size);
                 return;
             }
 
@@ -138,10 +138,10 @@ namespace NationalInstruments.Skyline.TDMReader.USI
             int stepsize = Marshal.SizeOf(typeof(T));
             for (uint i = 0; i < size; ++i)
             {
-                Uid_Out[i] = (T)Marshal.PtrToStructure(new IntPtr(ip + (i * stepsize)), typeof(T));
+                values[i] = (T)Marshal.PtrToStructure(new IntPtr(ip + (i * stepsize)), typeof(T));
             }
 
-            target = Uid_Out;
+            target = values;
         }
 
         /// <summary>
@@ -374,7 +374,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
             tUsiStatus status = tUsiStatus.eUSI_SUCCESS;
             IntPtr clientNamePtr = Api.usiStringCreateW(".net Interface", ref status);
-            IntPtr environmentPtr = Api.usiGetEnvironment(this._clientId, clientNamePtr, 0x04d40000, ref status);
+            IntPtr environmentPtr = Api.usiGetEnvironment(this._clientId, clientNamePtr, Api.NIUsiVersion, ref status);
             Api.usiStringFree(clientNamePtr, ref status);
 
             if (environmentPtr != IntPtr.Zero)
@@ -482,40 +482,40 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                     if (instance != IntPtr.Zero)
                     {
                         IntPtr namePtr = Api.usiStringCreateW("name", ref status);
-                        IntPtr namePtr2 = Api.usiNodeGetScalarString(instance, namePtr, ref status);
+                        IntPtr nameValuePtr = Api.usiNodeGetScalarString(instance, namePtr, ref status);
                         Api.usiStringFree(namePtr, ref status);
-                        if (namePtr2 != IntPtr.Zero)
+                        if (nameValuePtr != IntPtr.Zero)
                         {
-                            plugins[i].name = this.StringCStrW_(namePtr2, ref status);
-                            Api.usiStringFree(namePtr2, ref status);
+                            plugins[i].name = this.StringCStrW_(nameValuePtr, ref status);
+                            Api.usiStringFree(nameValuePtr, ref status);
                         }
 
                         IntPtr descriptionPtr = Api.usiStringCreateW("description", ref status);
-                        IntPtr descriptionPtr2 = Api.usiNodeGetScalarString(instance, descriptionPtr, ref status);
+                        IntPtr descriptionValuePtr = Api.usiNodeGetScalarString(instance, descriptionPtr, ref status);
                         Api.usiStringFree(descriptionPtr, ref status);
-                        if (descriptionPtr2 != IntPtr.Zero)
+                        if (descriptionValuePtr != IntPtr.Zero)
                         {
-                            plugins[i].description = this.StringCStrW_(descriptionPtr2, ref status);
-                            Api.usiStringFree(descriptionPtr2, ref status);
+                            plugins[i].description = this.StringCStrW_(descriptionValuePtr, ref status);
+                            Api.usiStringFree(descriptionValuePtr, ref status);
                         }
 
                         plugins[i].extensions = new List<string>();
 
                         IntPtr fileFilterNamePtr = Api.usiStringCreateW("filefilters.name", ref status);
-                        IntPtr fileFilterNamePtr2 = Api.usiNodeGetValue(instance, fileFilterNamePtr, ref status);
+                        IntPtr fileFilterNamesPtr = Api.usiNodeGetValue(instance, fileFilterNamePtr, ref status);
                         Api.usiStringFree(fileFilterNamePtr, ref status);
-                        if (fileFilterNamePtr2 != IntPtr.Zero)
+                        if (fileFilterNamesPtr != IntPtr.Zero)
                         {
-                            uint filterCount = Api.usiContainerSize(fileFilterNamePtr2, ref status);
+                            uint filterCount = Api.usiContainerSize(fileFilterNamesPtr, ref status);
                             for (uint f = 0; f < filterCount; ++f)
                             {
-                                IntPtr filterNameItem = Api.usiContainerGetStringByIndex(fileFilterNamePtr2, f, ref status);
+                                IntPtr filterNameItem = Api.usiContainerGetStringByIndex(fileFilterNamesPtr, f, ref status);
                                 // Every file filter name is collected in turn. A null string
                                 // pointer from the container makes StringCStrW_ throw.
                                 plugins[i].extensions.Add(this.StringCStrW_(filterNameItem, ref status));
                             }
 
-                            Api.usiRelease(fileFilterNamePtr2);
+                            Api.usiRelease(fileFilterNamesPtr);
                         }
 
                         Api.usiRelease(instance);
@@ -818,7 +818,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
         /// <returns>The value of the property. Throws an exception in eventual error cases.</returns>
         public object ElementGetPropertyValue(int element, string propertyName, out tUsiType propertyType)
         {
-            object objRe = new object();
+            object result = new object();
 
             tUsiStatus status = tUsiStatus.eUSI_SUCCESS;
 
@@ -828,8 +828,8 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
             // The type lookup gets its own status so that a failure there does not affect the bulk
             // read.
-            tUsiStatus dummyStatus = tUsiStatus.eUSI_SUCCESS;
-            propertyType = Api.usiInstanceGetInstAttrType(elementPtr, propertyNamePtr, ref dummyStatus);
+            tUsiStatus typeStatus = tUsiStatus.eUSI_SUCCESS;
+            propertyType = Api.usiInstanceGetInstAttrType(elementPtr, propertyNamePtr, ref typeStatus);
 
             tUsiStatus bulkStatus = tUsiStatus.eUSI_SUCCESS;
             IntPtr bulkPtr = Api.usiInstanceGetBulk(elementPtr, propertyNamePtr, ref bulkStatus);
@@ -840,7 +840,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
             {
                 tUsiType bulkTyp = Api.usiBulkGetType(bulkPtr, ref status);
 
-                if (dummyStatus != tUsiStatus.eUSI_SUCCESS)
+                if (typeStatus != tUsiStatus.eUSI_SUCCESS)
                 {
                     propertyType = bulkTyp;
                 }
@@ -851,7 +851,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
                     if (valuePtr != IntPtr.Zero)
                     {
-                        this.CopyContainerToObject_(valuePtr, ref objRe);
+                        this.CopyContainerToObject_(valuePtr, ref result);
                         Api.usiRelease(valuePtr);
                     }
                 }
@@ -859,7 +859,7 @@ namespace NationalInstruments.Skyline.TDMReader.USI
                 Api.usiRelease(bulkPtr);
             }
 
-            return objRe;
+            return result;
         }
 
         /// <summary>
@@ -915,10 +915,10 @@ namespace NationalInstruments.Skyline.TDMReader.USI
         /// <returns>The resulting subset subset.</returns>
         public object ChannelGetValues(int channel, ulong skip, ulong count)
         {
-            object objRe = new object();
+            object result = new object();
 
             tUsiStatus status = tUsiStatus.eUSI_SUCCESS;
-            tUsiStatus dummyStatus = tUsiStatus.eUSI_SUCCESS;
+            tUsiStatus valuesStatus = tUsiStatus.eUSI_SUCCESS;
 
             IntPtr channelPtr = this.GetInstance_(channel);
 
@@ -939,11 +939,11 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
                 if (bulkPtr != IntPtr.Zero)
                 {
-                    IntPtr valuePtr = Api.usiBulkGetValuesSubset(bulkPtr, skip, count, ref dummyStatus);
+                    IntPtr valuePtr = Api.usiBulkGetValuesSubset(bulkPtr, skip, count, ref valuesStatus);
 
                     if (valuePtr != IntPtr.Zero)
                     {
-                        this.CopyContainerToObject_(valuePtr, ref objRe);
+                        this.CopyContainerToObject_(valuePtr, ref result);
                         Api.usiRelease(valuePtr);
                     }
 
@@ -955,12 +955,12 @@ namespace NationalInstruments.Skyline.TDMReader.USI
 
             Api.usiRelease(groupPtr);
 
-            if (dummyStatus != tUsiStatus.eUSI_SUCCESS)
+            if (valuesStatus != tUsiStatus.eUSI_SUCCESS)
             {
                 throw new UsiException("Usi: Error occured on retrieving values!");
             }
 
-            return objRe;
+            return result;
         }
 
         /// <summary>

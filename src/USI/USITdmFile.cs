@@ -233,9 +233,9 @@ namespace NationalInstruments.Skyline.TDMReader.USI
             /// DT_COMPLEX and DT_DCOMPLEX map to plain float types, and any unlisted name falls
             /// back to Float64. The value must be readable as a string.
             /// </summary>
-            private static tUsiType ConvertToUsiType(ITdmProperty v)
+            private static tUsiType ConvertToUsiType(ITdmProperty dataTypeProperty)
             {
-                string dataTypeName = v.GetValue<string>();
+                string dataTypeName = dataTypeProperty.GetValue<string>();
 
                 switch (dataTypeName)
                 {
@@ -687,10 +687,10 @@ namespace NationalInstruments.Skyline.TDMReader.USI
         /// </summary>
         public static int Compare(tUsiTime t1, tUsiTime t2)
         {
-            int sec = t1.sec.CompareTo(t2.sec);
-            if (sec != 0)
+            int secondsComparison = t1.sec.CompareTo(t2.sec);
+            if (secondsComparison != 0)
             {
-                return sec;
+                return secondsComparison;
             }
 
             return t1.fraction.CompareTo(t2.fraction);
