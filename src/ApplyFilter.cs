@@ -22,10 +22,10 @@ namespace NationalInstruments.Skyline.TDMReader
             )
         {
             var hasX = groupingItem.Xchannel != null;
-            var createConditions = CreateConditionsFromFilter(filter, channelCount, allChannels, hasX);
+            var condition = CreateConditionsFromFilter(filter, channelCount, allChannels, hasX);
             for (int i = 0; i < channelLength; ++i)
             {
-                indexVector[i] = createConditions(i);
+                indexVector[i] = condition(i);
             }
         }
         public static void ApplyFunction(
@@ -38,10 +38,10 @@ namespace NationalInstruments.Skyline.TDMReader
             )
         {
             var hasX = groupingItem.Xchannel != null;
-            var createFunction = CreateConditionsFromFunction(function, channelCount, allChannels, hasX);
+            var evaluate = CreateConditionsFromFunction(function, channelCount, allChannels, hasX);
             for (int i = 0; i < channelLength; ++i)
             {
-                resultVector[i] = createFunction(i);
+                resultVector[i] = evaluate(i);
             }
         }
 
@@ -50,7 +50,7 @@ namespace NationalInstruments.Skyline.TDMReader
             List<TdmsProcessing.ChannelAndOutput> allChannels,
             bool hasX)
         {
-            Delegate ready;
+            Delegate compiled;
             var allChannelCount = allChannels.Count;
             var totalCount = hasX ? allChannelCount : allChannelCount + 1;
             var parameters = new ParameterExpression[totalCount];
@@ -94,7 +94,7 @@ namespace NationalInstruments.Skyline.TDMReader
             try
             {
                 LambdaExpression lambdaExpression = DynamicExpressionParser.ParseLambda(parameters, typeof(bool), filter);
-                ready = lambdaExpression.Compile();
+                compiled = lambdaExpression.Compile();
             }
             catch (ParseException parseException)
             {
@@ -106,10 +106,10 @@ namespace NationalInstruments.Skyline.TDMReader
                 var inputs = new object[totalCount];
                 for (int chan = 0; chan < totalCount; ++chan)
                 {
-                    object correctType;
+                    object value;
                     if (!hasX && chan == totalCount - 1)
                     {
-                        correctType = i;
+                        value = i;
                     }
                     else
                     {
@@ -117,31 +117,31 @@ namespace NationalInstruments.Skyline.TDMReader
                         switch (types[chan])
                         {
                             case TdmsDataType.String:
-                                correctType = outputChannel.StringData[i];
+                                value = outputChannel.StringData[i];
                                 break;
                             case TdmsDataType.Boolean:
-                                correctType = outputChannel.DoubleData[i] != 0.0;
+                                value = outputChannel.DoubleData[i] != 0.0;
                                 break;
                             case TdmsDataType.TimeStamp:
-                                correctType = TdmsProcessing.UsiTimeToString(outputChannel.TimeData[i]);
+                                value = TdmsProcessing.UsiTimeToString(outputChannel.TimeData[i]);
                                 break;
                             default:
-                                correctType = outputChannel.DoubleData[i];
+                                value = outputChannel.DoubleData[i];
                                 break;
                         }
                     }
-                    inputs[chan] = correctType;
+                    inputs[chan] = value;
                 }
-                return (bool)ready.DynamicInvoke(inputs);
+                return (bool)compiled.DynamicInvoke(inputs);
             };
         }
 
-        private static Func<int, double> CreateConditionsFromFunction(string filter,
+        private static Func<int, double> CreateConditionsFromFunction(string function,
             int yChannelCount,
             List<TdmsProcessing.ChannelAndOutput> allChannels,
             bool hasX)
         {
-            Delegate ready;
+            Delegate compiled;
             var totalCount = allChannels.Count;
             var parameters = new ParameterExpression[totalCount];
             var types = new TdmsDataType[totalCount];
@@ -185,8 +185,8 @@ namespace NationalInstruments.Skyline.TDMReader
 
             try
             {
-                LambdaExpression lambdaExpression = DynamicExpressionParser.ParseLambda(parameters, typeof(double), filter);
-                ready = lambdaExpression.Compile();
+                LambdaExpression lambdaExpression = DynamicExpressionParser.ParseLambda(parameters, typeof(double), function);
+                compiled = lambdaExpression.Compile();
             }
             catch (ParseException parseException)
             {
@@ -199,25 +199,25 @@ namespace NationalInstruments.Skyline.TDMReader
                 for (int chan = 0; chan < totalCount; ++chan)
                 {
                     var outputChannel = allChannels[chan];
-                    object correctType;
+                    object value;
                     switch (types[chan])
                     {
                         case TdmsDataType.String:
-                            correctType = outputChannel.StringData[i];
+                            value = outputChannel.StringData[i];
                             break;
                         case TdmsDataType.Boolean:
-                            correctType = outputChannel.DoubleData[i] != 0.0;
+                            value = outputChannel.DoubleData[i] != 0.0;
                             break;
                         case TdmsDataType.TimeStamp:
-                            correctType = TdmsProcessing.UsiTimeToString(outputChannel.TimeData[i]);
+                            value = TdmsProcessing.UsiTimeToString(outputChannel.TimeData[i]);
                             break;
                         default:
-                            correctType = outputChannel.DoubleData[i];
+                            value = outputChannel.DoubleData[i];
                             break;
                     }
-                    inputs[chan] = correctType;
+                    inputs[chan] = value;
                 }
-                return (double)ready.DynamicInvoke(inputs);
+                return (double)compiled.DynamicInvoke(inputs);
             };
         }
 
@@ -226,7 +226,7 @@ namespace NationalInstruments.Skyline.TDMReader
             long lastLength = -1;
             foreach (var channel in allChannels)
             {
-                var dataLength = (long)channel.Channel.DataCount;
+                var dataLength = channel.Channel.DataCount;
                 if (lastLength != -1)
                 {
                     if (lastLength != dataLength)

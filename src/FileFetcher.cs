@@ -83,8 +83,8 @@ namespace NationalInstruments.Skyline.TDMReader
 
         private void ReceiveFileDeleted(GenericMessage genericMessage)
         {
-            var fileForgottenRequest = genericMessage.ToFileDeletedBroadcast();
-            FileDeleted(fileForgottenRequest.Metadata.Id);
+            var fileDeletedBroadcast = genericMessage.ToFileDeletedBroadcast();
+            FileDeleted(fileDeletedBroadcast.Metadata.Id);
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes",
@@ -233,9 +233,9 @@ namespace NationalInstruments.Skyline.TDMReader
 
         private string CopyFileLocallyDirectlyFromFileService(string fileId, string desiredExtension)
         {
-            var fileReceiveRequest = new FileGetServerPathRequest(fileId);
+            var serverPathRequest = new FileGetServerPathRequest(fileId);
 
-            var response = MessageService.PublishSynchronousMessage(fileReceiveRequest, _timeoutMs);
+            var response = MessageService.PublishSynchronousMessage(serverPathRequest, _timeoutMs);
             if (response == null)
             {
                 throw new SkylineErrorException(new Error(TDMReaderErrorCodes.FileServiceFailed));
@@ -244,13 +244,13 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 throw new SkylineErrorException(response.Error);
             }
-            var fileReceiveResponse = response.ToFileGetServerPathResponse();
+            var serverPathResponse = response.ToFileGetServerPathResponse();
 
             // Now copy to local temp dir
             string desiredFile = GetDownloadedLocalFileWithDesiredExtension(fileId, desiredExtension);
             try
             {
-                CopyFileAllowingDeleteOfSource(fileReceiveResponse.Path, desiredFile);
+                CopyFileAllowingDeleteOfSource(serverPathResponse.Path, desiredFile);
                 AddedLocalFile(desiredFile);
             }
             catch (IOException)

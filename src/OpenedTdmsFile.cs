@@ -22,7 +22,7 @@ namespace NationalInstruments.Skyline.TDMReader
         #region constructors
         private OpenedTdmsFile(OneChannelSpecifier channelSpecifier, IFileFetcher fileFetcher, bool useUsi, string fileName, HttpAuthentication authentication)
         {
-            var decompose = true;
+            var cleanUpOnExit = true;
             try
             {
                 var internalSpecifier = channelSpecifier as ChannelSpecifierInternal;
@@ -44,9 +44,9 @@ namespace NationalInstruments.Skyline.TDMReader
                     }
                     else if (decomposedUri.Service == DecomposeFileIdUri.ServiceType.DataFinderServerUri)
                     {
-                        var hack = new TdmsFileDataFinderServer(decomposedUri, authentication);
-                        File = hack;
-                        var x = hack.CachingHash;
+                        var dataFinderServer = new TdmsFileDataFinderServer(decomposedUri, authentication);
+                        File = dataFinderServer;
+                        _ = dataFinderServer.CachingHash;
                     }
                     else
                     {
@@ -78,11 +78,11 @@ namespace NationalInstruments.Skyline.TDMReader
                         File = new TdmsFileConcrete(new TdmsFile(cachePath, new TdmsFileOptions(TdmsFileFormat.ExpandedTdms, TdmsFileAccess.Read)));
                     }
                 }
-                decompose = false;
+                cleanUpOnExit = false;
             }
             finally 
             {
-                if (decompose)
+                if (cleanUpOnExit)
                 {
                     ((IUnknown)_openedFile)?.Release();
                     _openedFile = null;

@@ -50,7 +50,7 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 throw new SkylineException(new Error(TDMReaderErrorCodes.IllegalValue, SkipName));
             }
-            Take = QueryParameterHelpers.Get(queryParameters, TakeName, -1);
+            Take = QueryParameterHelpers.Get(queryParameters, TakeName, TakeAll);
             if (Take < TakeAll)
             {
                 throw new SkylineException(new Error(TDMReaderErrorCodes.IllegalValue, TakeName));

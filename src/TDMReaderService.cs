@@ -87,7 +87,7 @@ namespace NationalInstruments.Skyline.TDMReader
                 _fileFetcher = new FileFetcher(
                     this,
                     TraceLogger,
-                    60000);
+                    TdmsProcessing.DefaultTimeout);
                 fileFetcher = _fileFetcher;
 
                 tdmsProcessing = new TdmsProcessing(_fileFetcher, TraceLogger, this);

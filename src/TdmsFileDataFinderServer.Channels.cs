@@ -190,18 +190,18 @@ namespace NationalInstruments.Skyline.TDMReader
             {
                 // Negative index or count become huge values through the unsigned cast; e.g. -1
                 // becomes 18446744073709551615.
-                var x = _server._fileHelper.ChannelGetValues(_id, (ulong)index, (ulong)count);
+                var values = _server._fileHelper.ChannelGetValues(_id, (ulong)index, (ulong)count);
                 // Every branch performs the same cast, which throws InvalidCastException when the
                 // returned array's element type differs from TData.
                 if (typeof(TData) == typeof(double))
                 {
-                    return (TData[])x;
+                    return (TData[])values;
                 }
                 else if (typeof(TData) == typeof(int))
                 {
-                    return (TData[])x;
+                    return (TData[])values;
                 }
-                return (TData[])x;
+                return (TData[])values;
             }
 
             public Array GetData(int index, int count)

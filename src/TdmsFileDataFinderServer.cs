@@ -83,8 +83,8 @@ namespace NationalInstruments.Skyline.TDMReader
                 _filterAll);
             this._id = id;
             _authentication = authentication;
-            _baseUrl = Uri.UnescapeDataString(_id.QueryParameters["url"]);
-            _query = Uri.UnescapeDataString(_id.QueryParameters["query"]);
+            _baseUrl = Uri.UnescapeDataString(_id.QueryParameters[DecomposeFileIdUri.DataFinderQueryParameterUrl]);
+            _query = Uri.UnescapeDataString(_id.QueryParameters[DecomposeFileIdUri.DataFinderQueryParameterQuery]);
             // A missing openSession key throws from the indexer and is caught below; any value
             // other than exactly "true" (ordinal, case-sensitive) means the trusted connection is
             // used.
