@@ -212,11 +212,11 @@ namespace NationalInstruments.Skyline.TDMReader
 
         private static void CheckIfConfigSettingTrueDefaultTrue(Dictionary<string, string> section, string config, Action act)
         {
-            CheckIfConfigSettingTrueDefaultTrue(section, config, true, act);
+            CheckIfConfigSettingTrue(section, config, true, act);
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Globalization", "CA1305:Specify IFormatProvider", Justification = "Suppressed to enable code analysis ruleset.  Evaluate and potentially fix.")]
-        private static void CheckIfConfigSettingTrueDefaultTrue(Dictionary<string, string> section, string config, bool defaultValue, Action act)
+        private static void CheckIfConfigSettingTrue(Dictionary<string, string> section, string config, bool defaultValue, Action act)
         {
             // The setting's value, or the given default as text, is compared with "True" without
             // regard to case. Any other value, including a malformed one, leaves the flag
@@ -229,7 +229,7 @@ namespace NationalInstruments.Skyline.TDMReader
 
         private static void CheckIfConfigSettingTrueDefaultFalse(Dictionary<string, string> section, string config, Action act)
         {
-            CheckIfConfigSettingTrueDefaultTrue(section, config, false, act);
+            CheckIfConfigSettingTrue(section, config, false, act);
         }
 
         /// <summary>
